@@ -1,0 +1,15 @@
+using Base.Repository.Repository;
+using Base.Repository.UnitOfWorks;
+using Security.DAL.IRepositories;
+using Security.Model.Entities;
+using Security.Model.Models.Auth;
+
+namespace Security.DAL
+{
+    /// <summary>
+    /// Holds no members; nothing in the shown code refers to it.
+    /// </summary>
+    public class DalPlaceholder
+    {
+    }
+}

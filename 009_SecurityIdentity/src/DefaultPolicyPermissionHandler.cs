@@ -1,0 +1,150 @@
+using Base.Repository.User;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
+using Microsoft.IdentityModel.Tokens;
+using Security.BL.Managers;
+using Security.BL.Tokens;
+using Security.DAL.Repositories;
+using Security.Model.Entities;
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Security.Claims;
+using System.Threading.Tasks;
+
+namespace Security.Identity
+{
+    public class DefaultPolicyRequirement : IAuthorizationRequirement
+    {
+        public int _actionNum { get; set; }
+        public DefaultPolicyRequirement(int actionNum)
+        {
+            _actionNum = actionNum;
+        }
+    }
+
+    public class DefaultPolicyHandler : AuthorizationHandler<DefaultPolicyRequirement>
+    {
+        public DefaultPolicyHandler()
+        {
+        }
+
+        protected override Task HandleRequirementAsync(AuthorizationHandlerContext authContext, DefaultPolicyRequirement requirement)
+        {
+            String authHeader = "";
+            Boolean isvalidToken = false;
+            Boolean hasAccess = false;
+            bool hasFrontAuthenticaion = false;
+            bool hasServicesAuthentication = false;
+            DefaultHttpContext httpContext = authContext.Resource as DefaultHttpContext;
+            ILogger<DefaultPolicyHandler> _logger = (ILogger<DefaultPolicyHandler>)httpContext.RequestServices.GetService(typeof(ILogger<DefaultPolicyHandler>));
+            try
+            {
+
+                if (httpContext != null)
+                {
+                    hasFrontAuthenticaion = httpContext.Request.Headers.Any(x => x.Key == "Authentication" || x.Key == "authentication");
+                    hasServicesAuthentication = httpContext.Request.Headers.Any(x => x.Key == "AppAuthentication");
+                    if (hasFrontAuthenticaion)
+                    {
+                        authHeader = httpContext.Request.Headers.FirstOrDefault(x => x.Key == "Authentication" || x.Key == "authentication").Value;
+                         _logger.LogDebug("Authentication Started");
+                    }
+                    else if (hasServicesAuthentication)
+                    {
+                        _logger.LogDebug("Service Call Authentication Started (App Authentication)");
+                        authHeader = httpContext.Request.Headers.FirstOrDefault(x => x.Key == "AppAuthentication").Value;
+                    }
+                }
+
+                if (!string.IsNullOrWhiteSpace(authHeader))
+                {
+                    SecurityToken token = null;
+                    ClaimsPrincipal claims = TokenManager.ReadToken(authHeader, out token);
+                    if (token != null && claims != null)
+                    {
+                        IUserInfo user = (IUserInfo)httpContext.RequestServices.GetService(typeof(IUserInfo)) ?? new UserInfo();
+                        PrepareUserInfoFromClaims(user, claims);
+                        isvalidToken = true;
+                        if (hasServicesAuthentication)
+                        {
+                            hasAccess = true;
+                        }
+                        else
+                        {
+                            var unitOfWork = new Base.Repository.UnitOfWorks.UnitOfWork(user, new SecurityEntities());
+                            var vwUserPermissionRepository = new VWUserPermissionRepository(unitOfWork);
+                            var userPermission = new VWUserPermissionManager(unitOfWork, vwUserPermissionRepository);
+                            var userRoleRep = new UserRoleRepository(unitOfWork);
+
+                            if (user != null)
+                            {
+                                if (unitOfWork != null)
+                                {
+                                    if (userRoleRep.IsInRole(user.UserId, 1))
+                                    {
+                                        hasAccess = true;
+                                    }
+                                    else {
+                                        var currentController = httpContext.Request.RouteValues["controller"]?.ToString();
+                                        var currentAction = httpContext.Request.RouteValues["action"]?.ToString();
+                                        var currentHttpMethod = HttpAction.All.ToString();
+                                        hasAccess = userPermission.CheckUserServerPermission(user.UserId, currentController, currentAction);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+
+                if (!isvalidToken || !hasAccess)
+                {
+                    _logger.LogWarning("Authentication Failed");
+                    httpContext.Response.StatusCode = 422;
+                    httpContext.Response.WriteAsync(new HttpResponseMessage(HttpStatusCode.UnprocessableEntity).ToString());
+                    authContext.Fail();
+                }
+                else
+                {
+                    _logger.LogWarning("Authentication Succeeded");
+                    authContext.Succeed(requirement);
+                }
+            }
+            catch (SecurityTokenExpiredException ex)
+            {
+                _logger.LogWarning(ex, "Authentication Failed: Token Expired");
+                httpContext.Response.StatusCode = 422;
+                httpContext.Response.Headers.Add("Access-Control-Expose-Headers", "SessionExpire");
+                httpContext.Response.Headers.Add("SessionExpire", "true");
+                IUserInfo user = TokenManager.ReadExpiredToken(authHeader);
+                httpContext.Response.WriteAsync("You are unauthorized ! Access is denied due to Token Expire for " + user.UserName);
+                
+                authContext.Fail();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogWarning(ex, "Authentication Failed: Error Occured");
+                httpContext.Response.StatusCode = 422;
+                httpContext.Response.WriteAsync(new HttpResponseMessage(HttpStatusCode.UnprocessableEntity).ToString());
+                authContext.Fail();
+            }
+
+            return Task.CompletedTask;
+        }
+
+        private void PrepareUserInfoFromClaims(IUserInfo user, ClaimsPrincipal claims)
+        {
+            user.UserId = Convert.ToInt64(claims.FindFirst(ClaimTypes.UserData).Value);
+            user.OrgId = Convert.ToInt64(claims.FindFirst(ClaimTypes.Sid).Value);
+            user.UserName = claims.FindFirst(ClaimTypes.Name) == null ? string.Empty : claims.FindFirst(ClaimTypes.Name).Value;
+            user.IsArabicLanguage = claims.FindFirst(ClaimTypes.Locality) != null && bool.Parse(claims.FindFirst(ClaimTypes.Locality).Value);
+            user.EmpId = claims.FindFirst(ClaimTypes.PrimarySid) == null ? 0 : long.Parse(claims.FindFirst(ClaimTypes.PrimarySid).Value);
+            user.PhysicanId = claims.FindFirst(ClaimTypes.GroupSid) == null ? 0 : long.Parse(claims.FindFirst(ClaimTypes.GroupSid).Value);
+            user.DisplayName = claims.FindFirst(ClaimTypes.NameIdentifier) == null ? string.Empty : claims.FindFirst(ClaimTypes.NameIdentifier).Value;
+            user.EmployeeEnName = claims.FindFirst(ClaimTypes.GivenName) == null ? string.Empty : claims.FindFirst(ClaimTypes.GivenName).Value;
+            user.RoleIDs = claims.FindFirst(ClaimTypes.Role) == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<long[]>(claims.FindFirst(ClaimTypes.Role).Value).ToList<long>();
+        }
+    }
+}

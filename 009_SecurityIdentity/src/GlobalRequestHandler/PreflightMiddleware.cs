@@ -1,0 +1,58 @@
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Security.Identity.GlobalRequestHandler
+{
+    class PreflightMiddleware
+    {
+        private readonly RequestDelegate _next;
+
+        public PreflightMiddleware(RequestDelegate next)
+        {
+            _next = next;
+        }
+
+        public Task Invoke(HttpContext context)
+        {
+            return BeginInvoke(context);
+        }
+
+        private Task BeginInvoke(HttpContext context)
+        {
+            try
+            {
+                if (context.Request.Headers.ContainsKey("Origin"))
+                    context.Response.Headers.Add("Access-Control-Allow-Origin", context.Request.Headers["Origin"].First());
+
+                context.Response.Headers.Add("Access-Control-Allow-Headers",
+                    new[] { "Origin, X-Requested-With, Content-Type, Accept,authentication,headerAuth,Method,x-request-timestamp,X-Request-Timestamp" });
+                context.Response.Headers.Add("Access-Control-Allow-Methods",
+                    new[] { "GET, POST, PUT, DELETE, OPTIONS" });
+                context.Response.Headers.Add("Access-Control-Allow-Credentials",new[] { "true" });
+
+                if (context.Request.Method == "OPTIONS")
+                {
+                    context.Response.StatusCode = 204;
+                    return Task.CompletedTask;
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+
+            return _next(context);
+        }
+    }
+
+    public static class PreflightMiddlewareExtensions
+    {
+        public static IApplicationBuilder UsePreflight(this IApplicationBuilder builder)
+        {
+            return builder.UseMiddleware<PreflightMiddleware>();
+        }
+    }
+}
