@@ -2,19 +2,14 @@ using System.Collections.Generic;
 
 namespace Base.Log
 {
-    public interface ILoggingPropagationInfo
+    public partial interface ILoggingPropagationInfo
     {
-        string ClientName { get; }
-        string CorrelationId { get; }
-        string ServiceCallPath { get; }
         int ServiceCallDepth { get; }
-        string ServiceCallPathWithCurrentService { get; }
         /// <summary>
         /// Every entry is copied onto each log event by RequestAllInfoEnricher.
         /// </summary>
         IReadOnlyDictionary<string, object> LoggingProperties { get; }
         IReadOnlyList<LoggingMetricBase> LoggingMetrics { get; }
-        int RequestLogsCount { get; }
         IReadOnlyDictionary<string, object> ServicePropagationProperties { get; }
 
         void SetClientName(string value);
@@ -30,7 +25,6 @@ namespace Base.Log
         /// Returns the new count, and the enricher stamps it as TraceLogCounter on each event.
         /// </summary>
         int IncTraceLogsCount();
-        void SetTraceLogCount(int value);
 
         void AddOrUpdateServicePropagationProperty(string key, object value);
     }

@@ -7,7 +7,7 @@ namespace Base.Log
     /// <summary>
     /// Create for every http request
     /// </summary>
-    public interface ILoggingPropagationInfo : ILoggingCommonProperties
+    public partial interface ILoggingPropagationInfo : ILoggingCommonProperties
     {
         /// <summary>
         /// log trace correlation id

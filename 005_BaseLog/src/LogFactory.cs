@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System;
 using Base.Support;
 using Base.Log.Enums;
+using LogLevel = Base.Log.Enums.LogLevel;
 using Microsoft.Extensions.Configuration;
 using System.Collections.Generic;
 using Microsoft.Extensions.Logging;

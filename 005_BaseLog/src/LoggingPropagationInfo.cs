@@ -14,6 +14,8 @@ namespace Base.Log
         public int ServiceCallDepth => _serviceCallDepth;
         public int RequestLogsCount => _requestLogsCount;
         public string ServiceCallPathWithCurrentService => _serviceCallPathWithCurrentServiceName;
+        public string CurrentServiceName => _currentServiceName;
+        public ConcurrentQueue<KeyValuePair<string, string>> RequestPropertyQue { get; } = new ConcurrentQueue<KeyValuePair<string, string>>();
         public IReadOnlyDictionary<string, object> LoggingProperties => loggingProperties;
         /// <summary>
         /// Returns a copy; later metrics added do not appear in it, and order is not kept.
@@ -46,6 +48,7 @@ namespace Base.Log
         private string _serviceCallPath;
         private int _serviceCallDepth;
         private string _serviceCallPathWithCurrentServiceName;
+        private string _currentServiceName;
 
         private int _requestLogsCount;
 
@@ -53,6 +56,11 @@ namespace Base.Log
         {
             // Atomic, so parallel logs in one request get distinct counts; returns the new value.
             return Interlocked.Increment(ref _requestLogsCount);
+        }
+
+        public void IncreaseLogCount()
+        {
+            Interlocked.Increment(ref _requestLogsCount);
         }
 
         public void SetTraceLogCount(int value)
@@ -109,6 +117,7 @@ namespace Base.Log
             lock (_serviceCallPathLock)
             {
                 _serviceCallPath = value;
+                _currentServiceName = serviceName;
                 // Example: value "A->B", serviceName "C" gives "A->B->C".
                 _serviceCallPathWithCurrentServiceName = value + "->" + serviceName; 
                 // Empty segments are dropped, so value "" with "C" gives depth 1; "A->B->C" gives

@@ -75,7 +75,7 @@ namespace Base.Repository.UnitOfWorks
         /// Executes the SQL queryusing Custom Stored Procedure.
         /// </summary>
         /// <returns></returns>
-        List<T> ExecuteStoredProcedure<T>(string spName, List<ValueTuple<string, object>> parameters, Func<DbDataReader, T> map);
+        List<T> ExecuteStoredProcedure<T>(string spName, List<(string paramName, object paramValue)> parameters, Func<DbDataReader, T> map);
 
         /// <summary>
         ///  Excutes the none query setting time out.

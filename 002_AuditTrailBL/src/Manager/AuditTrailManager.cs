@@ -3,7 +3,7 @@ using AuditTrail.DAL.ContextExtension;
 using AuditTrail.DAL.IRepository;
 using AuditTrail.Model;
 using AuditTrail.Model.CustomModel;
-using HMIS.Core.Log;
+using Base.Log;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

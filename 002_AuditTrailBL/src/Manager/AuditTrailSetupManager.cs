@@ -1,7 +1,7 @@
 using AuditTrail.BL.IManager;
 using AuditTrail.DAL.IRepository;
 using AuditTrail.Model.CustomModel;
-using HMIS.Core.Log;
+using Base.Log;
 using System;
 using System.Collections.Generic;
 using System.Linq;

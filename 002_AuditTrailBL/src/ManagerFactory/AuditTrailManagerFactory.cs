@@ -2,7 +2,7 @@ using AuditTrail.BL.IManager;
 using AuditTrail.BL.IManagerFactory;
 using AuditTrail.BL.Manager;
 using AuditTrail.Model.CustomModel;
-using HMIS.Core.Log;
+using Base.Log;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

@@ -77,7 +77,7 @@ namespace Base.Log.Serilog
             }
             else
             {
-                disposables.Add(LogContext.PushProperty(key, value, destructureByUsingAtSign: destructureObject));
+                disposables.Add(LogContext.PushProperty(key, value, destructureObjects: destructureObject));
             }
 
             //if user provides a message template render that information with provided key information

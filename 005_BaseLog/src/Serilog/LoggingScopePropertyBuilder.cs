@@ -1,243 +1,214 @@
 using Microsoft.Extensions.Configuration;
 using System;
-using System.Threading.Tasks;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Base.Log.Serilog
 {
     /// <summary>
-    /// located here because it represents support for context scope inside businees operations
+    /// A struct builder, so each fluent call returns a copy. Keep the returned value. The predicate
+    /// list is a reference and is shared by all copies.
     /// </summary>
-    /// <typeparam name="T"></typeparam>
-    public class LoggingScopePropertyBuilder<T>
+    public struct LoggingScopePropertyBuilder<T>
     {
-        protected readonly string _keyName;
-        protected readonly T _properyValue;
-        protected readonly Func<T> _properyValueFunc;
-        protected ProperyValueFormatingType propertyFormatType = ProperyValueFormatingType.SERILOG;
-        protected string _templateMessage;
+        private ILoggingScope loggingScope;
+        private readonly IConfiguration configuration;
 
-        private readonly IConfiguration _configuration;
-        private readonly ILoggingScope _loggingScope;
+        public string ProperyKey { readonly get; private set; }
+        public bool IsPropertyLoggingEnabled { readonly get; private set; }
+        public bool IsDestructureObject { readonly get; private set; }
+        public bool IsSerializeObject { readonly get; private set; }
 
-        public LoggingScopePropertyBuilder(ILoggingScope loggingScope, IConfiguration configuration, string keyName,
-            T properyValue)
+        public Func<T, string> FormatterFunc { readonly get; private set; }
+
+        private readonly Func<T> GetValue;
+        private List<Predicate<KeyValuePair<string, T>>> predicates;
+
+        /// <summary>
+        /// synchronous property builder.
+        /// </summary>
+        /// <param name="loggingScope"></param>
+        /// <param name="configuration"></param>
+        /// <param name="key"></param>
+        /// <param name="GetValue"></param>
+        public LoggingScopePropertyBuilder(ILoggingScope loggingScope, IConfiguration? configuration, string key, Func<T> GetValue)
         {
-            _loggingScope = loggingScope;
-            _configuration = configuration;
-            //process propertyValue 
-            _keyName = keyName;
-            _properyValue = properyValue;
-            AddConfigKeyCheck();
+            this.loggingScope = loggingScope;
+            this.configuration = configuration;
+            this.ProperyKey = key;
+            this.GetValue = GetValue;
+            // Starts from the scope's switch, so a disabled scope disables every property built
+            // from it.
+            this.IsPropertyLoggingEnabled = loggingScope.IsLoggingEnabled;
+            this.IsDestructureObject = false;
+            this.IsSerializeObject = false;
+            this.FormatterFunc = null;
+            this.predicates = new List<Predicate<KeyValuePair<string, T>>>();
         }
 
-        public LoggingScopePropertyBuilder(ILoggingScope loggingScope, IConfiguration configuration, string keyName,
-            Func<T> properyValue)
+        /// <summary>
+        /// synchronous property builder.
+        /// </summary>
+        /// <param name="loggingScope"></param>
+        /// <param name="configuration"></param>
+        /// <param name="key"></param>
+        /// <param name="value"></param>
+        public LoggingScopePropertyBuilder(ILoggingScope loggingScope, IConfiguration? configuration, string key, T value)
         {
-            _loggingScope = loggingScope;
-            _configuration = configuration;
-            //process propertyValue 
-            _keyName = keyName;
-            _properyValueFunc = properyValue;
-            AddConfigKeyCheck();
+            this.loggingScope = loggingScope;
+            this.configuration = configuration;
+            this.ProperyKey = key;
+            this.GetValue = () => value;
+            this.IsPropertyLoggingEnabled = loggingScope.IsLoggingEnabled;
+            this.IsDestructureObject = false;
+            this.IsSerializeObject = false;
+            this.FormatterFunc = null;
+            this.predicates = new List<Predicate<KeyValuePair<string, T>>>();
         }
 
-
-        //alter bool write only delegate? 
-        public IDisposable WhenTrue(Func<bool> func)
+        /// <summary>
+        /// add condition to logging property enrichment if the condtion is true the propert will be enriched.
+        /// </summary>
+        /// <param name="predicate"></param>
+        /// <returns></returns>
+        public LoggingScopePropertyBuilder<T> EnrichOnCondition(Predicate<KeyValuePair<string, T>> predicate)
         {
-            // Returns null when the condition fails, so callers must handle a null disposable.
-            if (func())
-            {
-                return PushToScope();
-            }
-            else
-            {
-                return null;
-            }
-        }
-
-        public LoggingScopePropertyBuilder<T> WhenKeysAre(params string[] configKeys)
-        {
-            foreach (string key in configKeys)
-            {
-                // A missing key counts as disabled; one disabled key ends the chain with null.
-                bool isConfigKeyEnabled = _configuration?.GetValue<bool?>(key, false) == true;
-                if (!isConfigKeyEnabled)
-                {
-                    // Returning null here breaks further fluent calls on the builder.
-                    return null;
-                }
-            }
-
+            this.predicates.Add(predicate);
             return this;
         }
 
-        //so far change nothing there
-        public LoggingScopePropertyBuilder<T> WithFormatType(ProperyValueFormatingType formatType)
+        /// <summary>
+        /// add funciont to format the value of the property. if the function is not provided the subject will be logged
+        /// as original type. in case true function is provided, the logger always will force the output to be scalar then
+        /// destructure and serialize flagss will not be effictive.
+        /// </summary>
+        /// <param name="formatterFunc"></param>
+        /// <returns></returns>
+        public LoggingScopePropertyBuilder<T> FormatValue(Func<T, string> formatterFunc)
         {
-            propertyFormatType = formatType;
+            this.FormatterFunc = formatterFunc;
+
+            // A null argument clears the formatter and leaves the destructure and serialize flags
+            // as they were.
+            if(formatterFunc != null)
+                this.IsDestructureObject = this.IsSerializeObject = false;
+
             return this;
         }
+        
 
-        //supports serilog notation
-        public LoggingScopePropertyBuilder<T> WithTemplateMessage(string message)
+        /// <summary>
+        /// check if property logging is enabled via configuration key (allow false value as well).
+        /// </summary>
+        /// <param name="propertyEnableConfigKey"></param>
+        /// <returns></returns>
+        public LoggingScopePropertyBuilder<T> EnrichIfProperyConfigKeyIsEnabled(string propertyEnableConfigKey)
         {
-            _templateMessage = message;
-            //render message - we can't do it here but on scope persist level only
-            return this;
-        }
+            // Keys can only narrow the enabled state and never re-enable it. A missing
+            // configuration counts as false.
+            if (!this.IsPropertyLoggingEnabled) return this;
 
-        public IDisposable PushToScope()
-        {
-            // A value function runs only at push time, so it sees state as of the push.
-            var value = _properyValueFunc != null ? _properyValueFunc() : _properyValue;
-            if (propertyFormatType == ProperyValueFormatingType.SERILOG_DESTRUCTORED)
-            {
-                _loggingScope.PushProperty(_keyName, value, true, false, _templateMessage);
-            }
-            else if (propertyFormatType == ProperyValueFormatingType.SERILOG)
-            {
-                _loggingScope.PushProperty(_keyName, value, false, false, _templateMessage);
-            }
-            else if (propertyFormatType == ProperyValueFormatingType.SERILOG_SERIALIZED)
-            {
-                _loggingScope.PushProperty(_keyName, value, false, true, _templateMessage);
-            }
-
-            // Returns the whole scope; disposing it removes every property in it, not just this
-            // one.
-            return _loggingScope;
-        }
-
-        protected void AddConfigKeyCheck()
-        {
-            //add config key on builder start
-            WhenKeysAre(LoggingConstants.EnableLogging_ConfigKey);
-        }
-    }
-
-    public class LoggingScopePropertyAsyncBuilder<T>
-    {
-        private readonly string _keyName;
-        private readonly T _properyValue;
-        private readonly Func<Task<T>> _properyValueFunc;
-        private ProperyValueFormatingType propertyFormatType = ProperyValueFormatingType.SERILOG;
-        private string _templateMessage;
-
-        private readonly IConfiguration _configuration;
-        private readonly ILoggingScope _loggingScope;
-
-        public LoggingScopePropertyAsyncBuilder(ILoggingScope loggingScope, IConfiguration configuration, string keyName, Func<Task<T>> properyValue)
-        {
-            _loggingScope = loggingScope;
-            _configuration = configuration;
-            //process propertyValue 
-            _keyName = keyName;
-            _properyValueFunc = properyValue;
-            AddConfigKeyCheck();
-        }
-
-        public LoggingScopePropertyAsyncBuilder(ILoggingScope loggingScope, IConfiguration configuration, string keyName, T properyValue)
-        {
-            _loggingScope = loggingScope;
-            _configuration = configuration;
-            //process propertyValue 
-            _keyName = keyName;
-            _properyValue = properyValue;
-            AddConfigKeyCheck();
-        }
-
-        //alter bool write only delegate? 
-        public IDisposable WhenTrue(Func<bool> func)
-        {
-            if (func())
-            {
-                return PushToScope();
-            }
-            else
-            {
-                return null;
-            }
-        }
-
-        //alter bool write only - bool delegate? 
-        public async Task<IDisposable> WhenTrueAsync(Func<Task<bool>> func)
-        {
-            // The condition is awaited before pushing; a false result returns null.
-            if (await func())
-            {
-                return PushToScope();
-            }
-
-            return null;
-        }
-
-        public LoggingScopePropertyAsyncBuilder<T> WhenKeysAre(params string[] configKeys)
-        {
-            foreach (string key in configKeys)
-            {
-                bool isConfigKeyEnabled = _configuration?.GetValue(key, false) == true;
-                if (!isConfigKeyEnabled)
-                {
-                    return null;
-                }
-            }
-            return this;
-        }
-
-        //so far change nothing there
-        public LoggingScopePropertyAsyncBuilder<T> WithFormatType(ProperyValueFormatingType formatType)
-        {
-            propertyFormatType = formatType;
-            return this;
-        }
-
-        //supports serilog notation
-        public LoggingScopePropertyAsyncBuilder<T> WithTemplateMessage(string message)
-        {
-            _templateMessage = message;
-            //render message - we can't do it here but on scope persist level only
+            this.IsPropertyLoggingEnabled = this.configuration?.GetValue<bool>(propertyEnableConfigKey) ?? false;
             return this;
         }
         /// <summary>
-        /// Awaits the value function first, then pushes the result.
+        /// check if property logging is enabled via configuration keys (allow false value as well).
         /// </summary>
-        public async Task<IDisposable> PushToScopeAsync()
+        /// <param name="configKeys"></param>
+        /// <returns></returns>
+        public LoggingScopePropertyBuilder<T> EnrichIfConfigKeysEnabled(params string[] configKeys)
         {
-            //dispose always called within our API, when avoiding closure functional nature is lost
-            T value = _properyValueFunc != null ? await _properyValueFunc() : _properyValue;
-            return PushToScope(value);
-        }
+            if (!this.IsPropertyLoggingEnabled) return this;
 
-        public IDisposable PushToScope()
-        {
-            // The synchronous path always pushes the stored value and never calls the value
-            // function.
-            return PushToScope(_properyValue);
-        }
-
-        private IDisposable PushToScope(T value)
-        {            
-            if (propertyFormatType == ProperyValueFormatingType.SERILOG_DESTRUCTORED)
+            // With an empty key list the builder stays enabled. The first false key disables it.
+            var isEnabled = this.IsPropertyLoggingEnabled;
+            foreach (var configKey in configKeys)
             {
-                // The template message is not passed on, so messages set here are never rendered.
-                _loggingScope.PushProperty(_keyName, value, true, false, templateMessage: null);
-            }
-            else if (propertyFormatType == ProperyValueFormatingType.SERILOG)
-            {
-                _loggingScope.PushProperty(_keyName, value, false, false, templateMessage: null);
-            }
-            else if (propertyFormatType == ProperyValueFormatingType.SERILOG_SERIALIZED)
-            {
-                _loggingScope.PushProperty(_keyName, value, false, true, templateMessage: null);
+                isEnabled = this.configuration?.GetValue<bool>(configKey) ?? false;
+                if (!isEnabled)
+                    break;
             }
 
-            return _loggingScope;
+            this.IsPropertyLoggingEnabled = isEnabled;
+            return this;
         }
 
-        private void AddConfigKeyCheck()
+        /// <summary>
+        /// Add condition that will log the property only if its value is not null or default
+        /// after calling method <see cref="PushProperty"/>
+        /// </summary>
+        /// <returns></returns>
+        public LoggingScopePropertyBuilder<T> IgnoreIfValueIsNullOrDefault()
         {
-            WhenKeysAre(LoggingConstants.EnableLogging_ConfigKey);
+            predicates.Add(pair => !EqualityComparer<T>.Default.Equals(pair.Value, default(T)));
+            return this;
+        }
+
+        /// <summary>
+        /// Add condition that will log the property only if its value is not null
+        /// after calling method <see cref="PushProperty"/>
+        /// </summary>
+        /// <returns></returns>
+        public LoggingScopePropertyBuilder<T> IgnoreIfValueIsNull()
+        {
+            // Value types are never null, so no condition is added for them.
+            if (!typeof(T).IsValueType)
+            {
+                predicates.Add(pair => !EqualityComparer<T>.Default.Equals(pair.Value, default(T)));
+            }
+
+            return this;
+        }
+
+        /// <summary>
+        /// destructure the object onto the serilog console.
+        /// </summary>
+        /// <returns></returns>
+        public LoggingScopePropertyBuilder<T> DestructureObject()
+        {
+            this.IsSerializeObject = false;
+            this.IsDestructureObject = true;
+            return this;
+        }
+        /// <summary>
+        /// serilize the object to JSON string and log the JSON as string onto the serilog console.
+        /// </summary>
+        /// <returns></returns>
+        public LoggingScopePropertyBuilder<T> SerializeObject()
+        {
+            this.IsSerializeObject = true;
+            this.IsDestructureObject = false;
+            return this;
+        }
+
+
+        /// <summary>
+        /// apply the provided conditions then push the value if all of them are valid.
+        /// </summary>
+        /// <param name="templateMessage"></param>
+        public ILoggingScope PushProperty(string? templateMessage = null)
+        {
+            // Returns before calling the getter, so a disabled property costs nothing to evaluate.
+            if (!this.IsPropertyLoggingEnabled) return this.loggingScope;
+
+            var pair = new KeyValuePair<string, T>(this.ProperyKey, this.GetValue());
+
+            // With no predicates, All is true and the property is pushed.
+            var willEnrich = predicates.All(p => p(pair));
+            this.IsPropertyLoggingEnabled &= willEnrich;
+
+            if (!this.IsPropertyLoggingEnabled)
+                return this.loggingScope;
+
+            // The formatter takes priority here, so the serialize flag has no effect while a
+            // formatter is set.
+            if (this.FormatterFunc != null)
+                this.loggingScope.PushProperty(pair.Key, this.FormatterFunc(pair.Value), destructureObject: false, serilizeObject: false, templateMessage);
+
+            else
+                this.loggingScope.PushProperty(pair.Key, pair.Value, destructureObject: this.IsDestructureObject, serilizeObject: this.IsSerializeObject, templateMessage);
+
+            return this.loggingScope;
         }
     }
 }
