@@ -67,7 +67,7 @@ namespace Base.Log
                 Username = Configuration.GetConfig("userName"),
                 Password = Configuration.GetConfig("password"),
                 EnableSsl = true,
-                Lossy = true,
+                Lossy = false,
                 BufferSize = 1,
             };
 

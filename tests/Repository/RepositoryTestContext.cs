@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Base.Repository.Interceptors;
 using Base.Repository.Model;
 using Base.Repository.Repository;
 using Base.Repository.UnitOfWorks;
@@ -41,6 +42,13 @@ namespace Tests.Repository
     {
         public const string DatabaseName = "repository_tests";
 
+        private readonly IServiceProvider loggingServices;
+
+        public RepositoryTestContext(IServiceProvider loggingServices = null)
+        {
+            this.loggingServices = loggingServices;
+        }
+
         public DbSet<Item> Items { get; set; }
         public DbSet<Category> Categories { get; set; }
         public DbSet<Setting> Settings { get; set; }
@@ -48,6 +56,7 @@ namespace Tests.Repository
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             optionsBuilder.UseNpgsql(TestSettings.ConnectionString(DatabaseName));
+            optionsBuilder.AddLoggingConfigurations(loggingServices);
         }
 
         /// <summary>
