@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Security.Shared.Tokens;
+using Security.BL.Tokens;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
