@@ -16,7 +16,7 @@ namespace Tests
     {
         public static async Task<WebApplication> StartAsync(Action<WebApplicationBuilder> services, Action<WebApplication> pipeline)
         {
-            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory, ApplicationName = "TestService" });
+            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory, ApplicationName = typeof(TestWebHost).Assembly.GetName().Name });
             builder.WebHost.UseTestServer();
             services(builder);
             var app = builder.Build();

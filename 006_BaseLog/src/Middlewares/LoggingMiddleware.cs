@@ -1,11 +1,10 @@
-using Base.Log.ActivityEnricher;
 using Base.Log.Enums;
-using Base.Log.Helper;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using LogLevel = Microsoft.Extensions.Logging.LogLevel;
 using Security.BL.Tokens;
 using System;
 using System.Collections.Generic;
