@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Starts a private PostgreSQL cluster on 127.0.0.1 for the tests or the example host and creates
-# its database. Port and database come from the first connection string (Host=...) in the
+# Starts a private PostgreSQL cluster on 127.0.0.1 for the tests or the example host, creates
+# its database and applies the SQL file given second, if any. Port and database come from the first connection string (Host=...) in the
 # settings file given, tests/appsettings.json by default. Installs PostgreSQL with apt-get when
 # its binaries are missing. The server runs as user postgres in its own data folder.
 set -euo pipefail
@@ -28,8 +28,11 @@ if ! pg "$bin/pg_ctl" -D "$data" status >/dev/null 2>&1; then
     pg "$bin/pg_ctl" -D "$data" -w -l "$data/server.log" \
         -o "-c listen_addresses=127.0.0.1 -p $port -k $data" start >/dev/null
 fi
-psql() { "$bin/psql" -h 127.0.0.1 -p "$port" -U postgres -v ON_ERROR_STOP=1 -qtA "$@"; }
+psql() { PGOPTIONS="-c client_min_messages=warning" "$bin/psql" -h 127.0.0.1 -p "$port" -U postgres -v ON_ERROR_STOP=1 -qtA "$@"; }
 if [ "$(psql -c "select 1 from pg_database where datname = '$db'")" != "1" ]; then
     psql -c "create database \"$db\""
+fi
+if [ -n "${2:-}" ]; then
+    psql -d "$db" -f "$2"
 fi
 echo "PostgreSQL on 127.0.0.1:$port, database $db"
