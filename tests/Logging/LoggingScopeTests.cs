@@ -125,14 +125,16 @@ namespace Tests.Logging
         }
 
         [Fact]
-        public void EnrichWithMemeberInfo_pushes_the_callers_member()
+        public void EnrichWithMemeberInfo_pushes_the_callers_member_and_TimeIt_times_the_scope()
         {
             TestHost.Start(TestHost.On("Serilog:EnableLogging"));
-            using var scope = LoggingScope.BeginScope().EnrichWithMemeberInfo();
+            using var scope = LoggingScope.BeginScope().EnrichWithMemeberInfo().TimeIt();
 
             var properties = Write();
-            Assert.Equal(nameof(EnrichWithMemeberInfo_pushes_the_callers_member), Scalar(properties, "MemberName"));
+            Assert.Equal(nameof(EnrichWithMemeberInfo_pushes_the_callers_member_and_TimeIt_times_the_scope), Scalar(properties, "MemberName"));
             Assert.EndsWith("LoggingScopeTests.cs", Scalar(properties, "MemberNameAtFile"));
+            Assert.NotNull(scope.GetTotalTime());
+            Assert.NotNull(scope.GetTotalMilliseconds());
         }
     }
 }

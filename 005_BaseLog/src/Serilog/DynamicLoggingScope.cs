@@ -173,8 +173,6 @@ namespace Base.Log.Serilog
         #region metering work
         public ILoggingScope TimeIt()
         {
-            // TimeTheScope only starts an existing stopwatch; nothing here creates one, so the
-            // total time may stay null.
             TimeTheScope();
             return this;
         }

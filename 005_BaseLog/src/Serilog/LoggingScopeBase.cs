@@ -172,7 +172,7 @@ namespace Base.Log.Serilog
 
         protected virtual void TimeTheScope()
         {
-            if (stopwatch != null) stopwatch.Start();
+            (stopwatch ??= new Stopwatch()).Start();
         }
         #endregion
     }
