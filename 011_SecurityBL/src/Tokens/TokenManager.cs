@@ -17,7 +17,7 @@ namespace Security.BL.Tokens
     /// </summary>
     public static class TokenManager
     {
-        public const string TokenKey_ConfigKey = "Security:TokenKey";
+        private const string TokenKey_ConfigKey = "Security:TokenKey";
 
         /// <summary>
         /// Validates signature and lifetime; an expired token throws SecurityTokenExpiredException.
