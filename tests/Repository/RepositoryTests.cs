@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
 using Base.Repository.Repository;
@@ -175,6 +175,16 @@ namespace Tests.Repository
             Assert.Equal(2, unitOfWork.ExuteCountQuery("select count(*)::int from \"Items\"", new List<SqlParameter>()));
             Assert.Equal(new[] { 2 }, unitOfWork.ExecuteStoredProcedure("count_items", new List<(string, object)> { ("p_name", "raw") }, r => r.GetInt32(0)));
             Assert.Equal(new[] { "raw", "raw" }, unitOfWork.Context.RawSqlQuery("select \"Name\" from \"Items\"", r => r.GetString(0)));
+        }
+
+        [Fact]
+        public void UnitOfWork_hands_its_SqlClient_types_to_the_SQL_Server_provider()
+        {
+            var options = new DbContextOptionsBuilder().UseSqlServer("Server=tcp:127.0.0.1,1;Connect Timeout=1;TrustServerCertificate=True").Options;
+            using var unitOfWork = new UnitOfWork(RepositoryDatabase.User(), new DbContext(options));
+
+            Assert.Throws<SqlException>(() => unitOfWork.ExuteCountQuery("select count(*) from Items where Name = @name", new List<SqlParameter> { new SqlParameter("@name", "raw") }));
+            Assert.Throws<SqlException>(() => unitOfWork.ExuteNoneQueryWithNewDBConnection("delete from Items"));
         }
 
         [Fact]

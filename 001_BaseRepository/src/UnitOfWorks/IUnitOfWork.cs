@@ -3,7 +3,7 @@ using Base.Repository.User;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 
 namespace Base.Repository.UnitOfWorks
 {
