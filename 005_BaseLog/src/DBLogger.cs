@@ -39,12 +39,9 @@ namespace Base.Log
 
             // Only the obsolete ID fields reach the log4net context here; LogProperties is not
             // copied.
-            if (data?.RequestID != null)
-                LogicalThreadContext.Properties["RequestID"] = data.RequestID.Value.ToString();
-            if (data?.VisitID != null)
-                LogicalThreadContext.Properties["VisitID"] = data.VisitID.Value.ToString();
-            if (data?.EntityID != null)
-                LogicalThreadContext.Properties["EntityID"] = data.EntityID.Value.ToString();
+            LogicalThreadContext.Properties["RequestID"] = data?.RequestID?.ToString();
+            LogicalThreadContext.Properties["VisitID"] = data?.VisitID?.ToString();
+            LogicalThreadContext.Properties["EntityID"] = data?.EntityID?.ToString();
 
             // The write runs on a pool thread, so Log returns before the entry is written and
             // errors from it are not seen by the caller.

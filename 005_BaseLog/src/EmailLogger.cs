@@ -1,6 +1,7 @@
 using log4net;
 using log4net.Appender;
 using log4net.Config;
+using log4net.Layout;
 using log4net.Util;
 using Base.Support;
 using Base.Log.Enums;
@@ -60,6 +61,7 @@ namespace Base.Log
                 From = _fromEmail,
                 To = _toEmail,
                 Subject = _subject,
+                Layout = new PatternLayout(Configuration.GetConfig("logPattern")),
 
                 SmtpHost = Configuration.GetConfig("smtpHost"),
                 Port = int.Parse(Configuration.GetConfig("smtpport")),
@@ -73,13 +75,14 @@ namespace Base.Log
 
             // Activate Settings
             smtpAppender.ActivateOptions();
-            // Each call builds a new SMTP appender and adds it to the log4net root, so appenders
-            // accumulate across calls.
+            // Each call builds a new SMTP appender and adds it to the log4net root; it is closed
+            // after the message, so it mails only this one.
             BasicConfigurator.Configure(smtpAppender);
             // Port is parsed with int.Parse, so a missing or non-numeric "smtpport" throws before
             // anything is sent; LogFactory catches it.
             LogLog.InternalDebugging = true;
             LogHelper<T>.Log(logLevel, message);
+            smtpAppender.Close();
         }
     }
 }

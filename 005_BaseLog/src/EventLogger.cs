@@ -54,14 +54,13 @@ namespace Base.Log
             };
 
             // Activate Settings
-            BasicConfigurator.Configure();
-            // The appender is activated but not passed to BasicConfigurator, which here is called
-            // with no arguments.
+            BasicConfigurator.Configure(appender);
             appender.ActivateOptions();
             LogLog.InternalDebugging = true;
             // The type name is put in front of the message so event log entries show which class
             // logged them.
             LogHelper<T>.Log(logLevel, typeof(T).FullName + " \n" + message);
+            appender.Close();
         }
     }
 }

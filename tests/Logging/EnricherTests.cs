@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using Base.Log;
 using Base.Log.Serilog;
 using Microsoft.AspNetCore.Http;
@@ -46,7 +49,7 @@ namespace Tests.Logging
         }
 
         [Fact]
-        public void RequestAllInfoEnricher_adds_the_requests_propagation_properties_and_counter()
+        public void RequestAllInfoEnricher_adds_the_requests_propagation_properties_counter_and_time()
         {
             var services = TestHost.Start(new Dictionary<string, string>());
             var info = new LoggingPropagationInfo();
@@ -56,12 +59,16 @@ namespace Tests.Logging
 
             var without = Write(new RequestAllInfoEnricher(), ("entry {X}", 1)).Single();
             context.Items["ILoggingPropagationInfo"] = info;
+            context.Items[LoggingConstants.RequestStartUtcTicks] = DateTimeOffset.UtcNow.UtcTicks;
+            context.Items[LoggingConstants.ResponseTimeKey] = Stopwatch.StartNew();
+            Thread.Sleep(200);
             var with = Write(new RequestAllInfoEnricher(), ("entry {X}", 1), ("entry {X}", 2));
 
             Assert.DoesNotContain("TraceLogCounter", without.Properties.Keys);
             Assert.Equal("corr-1", Value(with[0], "TraceId"));
             Assert.Equal(1, Value(with[0], "TraceLogCounter"));
             Assert.Equal(2, Value(with[1], "TraceLogCounter"));
+            Assert.InRange((long)Value(with[0], "UtcGeneralTicks") - with[0].Timestamp.UtcTicks, -TimeSpan.TicksPerSecond, TimeSpan.TicksPerSecond);
             services.GetRequiredService<IHttpContextAccessor>().HttpContext = null;
         }
     }

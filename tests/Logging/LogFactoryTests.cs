@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading;
 using Base.Log;
 using Base.Log.Enums;
@@ -23,6 +25,7 @@ namespace Tests.Logging
         private class FileCaller { }
         private class EventCaller { }
         private class DatabaseCaller { }
+        private class EmailCaller { }
 
         [Fact]
         public void Log_writes_through_ILogger_with_the_callers_member_scope()
@@ -66,22 +69,51 @@ namespace Tests.Logging
         }
 
         [Fact]
-        public void Old_logging_writes_Event_entries_to_the_console()
+        public void Old_logging_writes_each_Event_entry_to_the_event_appender_once()
         {
             TestHost.Start(TestHost.On("Serilog:EnableOldLogging"));
-            var console = Console.Out;
+            var console = Console.Error;
             var output = new StringWriter();
-            Console.SetOut(output);
+            Console.SetError(output);
             try
             {
-                LogFactory<EventCaller>.Log(LogLevel.Warn, "to the event log", LogType.Event);
+                LogFactory<EventCaller>.Log(LogLevel.Warn, "first event", LogType.Event);
+                LogFactory<EventCaller>.Log(LogLevel.Error, "second event", LogType.Event);
             }
             finally
             {
-                Console.SetOut(console);
+                Console.SetError(console);
             }
 
-            Assert.Contains(typeof(EventCaller).FullName + " \nto the event log", output.ToString());
+            foreach (var message in new[] { "first event", "second event" })
+                Assert.Single(output.ToString().Split($"Application [0] {typeof(EventCaller).FullName} \n{message}").Skip(1));
+        }
+
+        [Fact]
+        public void Old_logging_mails_each_Email_entry_once_over_STARTTLS_to_the_configured_addresses()
+        {
+            TestHost.Start(TestHost.On("Serilog:EnableOldLogging"));
+            using var smtp = new SmtpListener(55025);
+            var trusted = ServicePointManager.ServerCertificateValidationCallback;
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => certificate.GetCertHashString() == smtp.Certificate.Thumbprint;
+            try
+            {
+                LogFactory<EmailCaller>.Log(LogLevel.Warn, "first mail", LogType.Email);
+                LogFactory<EmailCaller>.Log(LogLevel.Warn, "second mail", LogType.Email);
+            }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback = trusted;
+            }
+
+            Assert.Equal(2, smtp.Messages.Count);
+            foreach (var (message, mail) in new[] { "first mail", "second mail" }.Zip(smtp.Messages))
+            {
+                Assert.Equal("MAIL FROM:<logs@example.com>", mail.From);
+                Assert.Equal("RCPT TO:<ops@example.com>", mail.To);
+                var body = Convert.FromBase64String(string.Concat(mail.Data.Split('\n').SkipWhile(line => line != "")));
+                Assert.Equal($"WARN {typeof(EmailCaller).FullName} - {message}\n", Encoding.UTF8.GetString(body));
+            }
         }
 
         [Fact]
@@ -91,9 +123,16 @@ namespace Tests.Logging
             var memory = new MemoryAppender();
             BasicConfigurator.Configure(memory);
 
-            LogFactory<DatabaseCaller>.Log(LogLevel.Error, "to the database", LogType.Database);
+            var requestId = Guid.NewGuid();
 
-            Assert.True(SpinWait.SpinUntil(() => memory.GetEvents().Any(e => e.RenderedMessage == "to the database"), 5000));
+            LogFactory<DatabaseCaller>.Log(LogLevel.Error, "to the database", LogType.Database, data: new LogAdditionalData { RequestID = requestId, VisitID = 501, EntityID = 7001 });
+            LogFactory<DatabaseCaller>.Log(LogLevel.Error, "without a request", LogType.Database, data: new LogAdditionalData { EntityID = 7002 });
+
+            Assert.True(SpinWait.SpinUntil(() => memory.GetEvents().Count(e => e.LoggerName == typeof(DatabaseCaller).FullName) == 2, 5000));
+            var first = memory.GetEvents().Single(e => e.RenderedMessage == "to the database");
+            var second = memory.GetEvents().Single(e => e.RenderedMessage == "without a request");
+            Assert.Equal(new object[] { requestId.ToString(), "501", "7001" }, new[] { "RequestID", "VisitID", "EntityID" }.Select(first.LookupProperty));
+            Assert.Equal(new object[] { null, null, "7002" }, new[] { "RequestID", "VisitID", "EntityID" }.Select(second.LookupProperty));
         }
     }
 }

@@ -37,13 +37,13 @@ namespace Base.Log.Serilog
                 // A missing start value counts as zero and suppresses UtcGeneralTicks.
                 var startTicksUtc = (long)(httpContext.Items[LoggingConstants.RequestStartUtcTicks] ?? 0L);
 
-                var elapsedTicks = timer?.ElapsedTicks ?? 0L;
+                var elapsedTicks = timer?.Elapsed.Ticks ?? 0L;
 
                 if (timer != null)
                     logEvent.AddOrUpdateProperty(propertyFactory.CreateProperty("UtcRelativeTicks", elapsedTicks));
 
-                // Absolute ticks are the request start plus the stopwatch's elapsed ticks. For
-                // example, 1000 + 250 gives 1250.
+                // Absolute ticks are the request start plus the stopwatch's elapsed time, both in
+                // DateTime ticks. For example, 1000 + 250 gives 1250.
                 if (timer != null && startTicksUtc != 0)
                     logEvent.AddOrUpdateProperty(propertyFactory.CreateProperty("UtcGeneralTicks", startTicksUtc + elapsedTicks));
 
