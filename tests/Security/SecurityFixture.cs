@@ -61,16 +61,18 @@ namespace Tests.Security
         /// <summary>
         /// The host's part: the policy with its requirement and handler, a scoped IUserInfo, a route
         /// /{controller}/{action}, and a result handler that leaves a failed request's response
-        /// as the handler wrote it.
+        /// as the handler wrote it. A caller's own services and middlewares come first.
         /// </summary>
-        public static Task<WebApplication> StartHost() => TestWebHost.StartAsync(builder =>
+        public static Task<WebApplication> StartHost(Action<WebApplicationBuilder> services = null, Action<WebApplication> pipeline = null) => TestWebHost.StartAsync(builder =>
         {
+            services?.Invoke(builder);
             builder.Services.AddAuthorization(options => options.AddPolicy("Permission", policy => policy.Requirements.Add(new DefaultPolicyRequirement(0))));
             builder.Services.AddSingleton<IAuthorizationHandler, DefaultPolicyHandler>();
             builder.Services.AddSingleton<IAuthorizationMiddlewareResultHandler, HandlerResponseResultHandler>();
             builder.Services.AddScoped<IUserInfo, UserInfo>();
         }, app =>
         {
+            pipeline?.Invoke(app);
             app.UseRouting();
             app.UseAuthorization();
             app.MapGet("/{controller}/{action}", (IUserInfo user) => user).RequireAuthorization("Permission");

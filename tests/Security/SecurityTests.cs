@@ -1,19 +1,25 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Base.Log.Middlewares;
+using Base.Repository.Interceptors;
 using Base.Repository.UnitOfWorks;
 using Base.Repository.User;
 using Base.Support;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Security.BL.Tokens;
 using Security.DAL.Repositories;
 using Security.Identity.GlobalRequestHandler;
 using Security.Model.Entities;
+using Tests.Logging;
 using Xunit;
 
 namespace Tests.Security
@@ -57,7 +63,6 @@ namespace Tests.Security
 
         [Theory]
         [InlineData(1, "/Orders/Delete")]
-        [InlineData(2, "/orders/list")]
         [InlineData(3, "/Public/Info")]
         public async Task A_valid_token_with_access_passes_and_fills_the_requests_user(long userId, string path)
         {
@@ -68,6 +73,35 @@ namespace Tests.Security
             Assert.Equal(userId, (long)user["userId"]);
             Assert.Equal(7, (long)user["orgId"]);
             Assert.Equal("user" + userId, (string)user["userName"]);
+        }
+
+        [Fact]
+        public async Task A_permission_checked_request_logs_its_sql_commands_and_their_metrics_under_the_request()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "security-sql-" + Guid.NewGuid());
+            await using (var app = await SecurityDatabase.StartHost(builder =>
+            {
+                builder.Configuration.AddInMemoryCollection(TestHost.On("Serilog:EnableSqlLogging", "Serilog:EnableMetrics", "Serilog:EnableFileLogging"));
+                builder.Configuration["Serilog:FileLoggingBasePath"] = folder;
+                builder.WebHost.UseNewLogging();
+                builder.Services.AddHttpContextAccessor();
+                builder.Services.AddCoreNewLogging();
+                builder.Services.AddDbLoggingInterceptors();
+            }, app => app.UseLoggingMiddleware().RegisterDbLoggingInterceptors()))
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, "/orders/list");
+                request.Headers.Add("Authentication", SecurityDatabase.Token(2));
+                request.Headers.Add("x-correlation-id", "corr-sql");
+
+                Assert.Equal(HttpStatusCode.OK, (await app.GetTestClient().SendAsync(request)).StatusCode);
+            }
+
+            var entries = File.ReadAllLines(Directory.GetFiles(folder).Single()).Select(JObject.Parse).ToList();
+            var commands = entries.Where(e => ((string)e["@mt"]).StartsWith("Sql Command Executed")).ToList();
+            Assert.NotEmpty(commands);
+            Assert.All(commands, e => Assert.Equal("corr-sql", (string)e["TraceId"]));
+            var metric = entries.Single(e => ((string)e["@mt"]).StartsWith("Request Metric"))["Metric"];
+            Assert.Equal(commands.Count, (int)metric["NumberOfDbCalls"]);
         }
 
         [Fact]

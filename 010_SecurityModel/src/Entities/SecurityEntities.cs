@@ -1,3 +1,4 @@
+using Base.Repository.Interceptors;
 using Base.Support;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -7,7 +8,8 @@ namespace Security.Model.Entities
 {
     /// <summary>
     /// The security database on PostgreSQL; its connection string is the SecurityEntities one of
-    /// the host's configuration, and its schema is Schema/security.sql.
+    /// the host's configuration, and its schema is Schema/security.sql. Its SQL commands are logged
+    /// when the host's services turn SQL logging on.
     /// </summary>
     public class SecurityEntities : DbContext
     {
@@ -17,6 +19,10 @@ namespace Security.Model.Entities
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             optionsBuilder.UseNpgsql(ConfigurationCreator.GetConfiguration().GetConnectionString(nameof(SecurityEntities)));
+            using (var scope = ServiceActivator.GetScope())
+            {
+                optionsBuilder.AddLoggingConfigurations(scope?.ServiceProvider);
+            }
         }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
