@@ -76,13 +76,14 @@ namespace Base.Log
             // Activate Settings
             smtpAppender.ActivateOptions();
             // Each call builds a new SMTP appender and adds it to the log4net root; it is closed
-            // after the message, so it mails only this one.
+            // and removed after the message, so it mails only this one.
             BasicConfigurator.Configure(smtpAppender);
             // Port is parsed with int.Parse, so a missing or non-numeric "smtpport" throws before
             // anything is sent; LogFactory catches it.
             LogLog.InternalDebugging = true;
             LogHelper<T>.Log(logLevel, message);
             smtpAppender.Close();
+            ((log4net.Repository.Hierarchy.Hierarchy)LogManager.GetRepository()).Root.RemoveAppender(smtpAppender);
         }
     }
 }

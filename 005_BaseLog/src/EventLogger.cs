@@ -61,6 +61,7 @@ namespace Base.Log
             // logged them.
             LogHelper<T>.Log(logLevel, typeof(T).FullName + " \n" + message);
             appender.Close();
+            ((log4net.Repository.Hierarchy.Hierarchy)LogManager.GetRepository()).Root.RemoveAppender(appender);
         }
     }
 }

@@ -67,9 +67,10 @@ namespace Base.Log
             // Activate Settings
             BasicConfigurator.Configure(roller);
             LogHelper<T>.Log(logLevel, message);
-            // Closing after each message releases the file; the appender stays attached to the
-            // root even after it is closed.
+            // Closing after each message releases the file, and the closed appender leaves the
+            // root.
             roller.Close(); // close file
+            ((log4net.Repository.Hierarchy.Hierarchy)LogManager.GetRepository()).Root.RemoveAppender(roller);
         }
     }
 }

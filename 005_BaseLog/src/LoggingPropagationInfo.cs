@@ -65,7 +65,9 @@ namespace Base.Log
 
         public void SetTraceLogCount(int value)
         {
-            Interlocked.Exchange(ref _requestLogsCount, value);
+            // Only raises the count, even when another thread changes it meanwhile.
+            int current;
+            while ((current = _requestLogsCount) < value && Interlocked.CompareExchange(ref _requestLogsCount, value, current) != current) { }
         }
 
         public void AddOrUpdateProperty(string key, object value)

@@ -8,9 +8,8 @@ namespace Base.Support
     {
         public static bool ValidateEnglishText(this string text)
         {
-            // The two alternatives are not grouped under one ^...$, so the test passes when the
-            // first character matches the first class or the text ends with the second class.
-            return System.Text.RegularExpressions.Regex.IsMatch(text, @"^([a-zA-Z !""§ $%/()=?*'<> #|;²³~@`´©«»¤¼×{}~`!@$%^*()+=}{|\”’:;،?><,._-])|([^\w#&])+$");
+            // Every character must match one of the two classes.
+            return System.Text.RegularExpressions.Regex.IsMatch(text, @"^(([a-zA-Z !""§ $%/()=?*'<> #|;²³~@`´©«»¤¼×{}~`!@$%^*()+=}{|\”’:;،?><,._-])|([^\w#&]))+$");
         }
         /// <summary>
         /// Accepts only Arabic-block characters and spaces; an empty string fails because of +.

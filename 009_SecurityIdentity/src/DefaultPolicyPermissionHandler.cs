@@ -31,7 +31,7 @@ namespace Security.Identity
         {
         }
 
-        protected override Task HandleRequirementAsync(AuthorizationHandlerContext authContext, DefaultPolicyRequirement requirement)
+        protected override async Task HandleRequirementAsync(AuthorizationHandlerContext authContext, DefaultPolicyRequirement requirement)
         {
             String authHeader = "";
             Boolean isvalidToken = false;
@@ -46,7 +46,7 @@ namespace Security.Identity
                 if (httpContext != null)
                 {
                     hasFrontAuthenticaion = httpContext.Request.Headers.Any(x => x.Key == "Authentication" || x.Key == "authentication");
-                    hasServicesAuthentication = httpContext.Request.Headers.Any(x => x.Key == "AppAuthentication");
+                    hasServicesAuthentication = httpContext.Request.Headers.ContainsKey("AppAuthentication");
                     if (hasFrontAuthenticaion)
                     {
                         authHeader = httpContext.Request.Headers.FirstOrDefault(x => x.Key == "Authentication" || x.Key == "authentication").Value;
@@ -55,7 +55,7 @@ namespace Security.Identity
                     else if (hasServicesAuthentication)
                     {
                         _logger.LogDebug("Service Call Authentication Started (App Authentication)");
-                        authHeader = httpContext.Request.Headers.FirstOrDefault(x => x.Key == "AppAuthentication").Value;
+                        authHeader = httpContext.Request.Headers["AppAuthentication"];
                     }
                 }
 
@@ -74,7 +74,7 @@ namespace Security.Identity
                         }
                         else
                         {
-                            var unitOfWork = new Base.Repository.UnitOfWorks.UnitOfWork(user, new SecurityEntities());
+                            using var unitOfWork = new Base.Repository.UnitOfWorks.UnitOfWork(user, new SecurityEntities());
                             var vwUserPermissionRepository = new VWUserPermissionRepository(unitOfWork);
                             var userPermission = new VWUserPermissionManager(unitOfWork, vwUserPermissionRepository);
                             var userRoleRep = new UserRoleRepository(unitOfWork);
@@ -103,7 +103,7 @@ namespace Security.Identity
                 {
                     _logger.LogWarning("Authentication Failed");
                     httpContext.Response.StatusCode = 422;
-                    httpContext.Response.WriteAsync(new HttpResponseMessage(HttpStatusCode.UnprocessableEntity).ToString());
+                    await httpContext.Response.WriteAsync(new HttpResponseMessage(HttpStatusCode.UnprocessableEntity).ReasonPhrase);
                     authContext.Fail();
                 }
                 else
@@ -119,7 +119,7 @@ namespace Security.Identity
                 httpContext.Response.Headers.Add("Access-Control-Expose-Headers", "SessionExpire");
                 httpContext.Response.Headers.Add("SessionExpire", "true");
                 IUserInfo user = TokenManager.ReadExpiredToken(authHeader);
-                httpContext.Response.WriteAsync("You are unauthorized ! Access is denied due to Token Expire for " + user.UserName);
+                await httpContext.Response.WriteAsync("You are unauthorized ! Access is denied due to Token Expire for " + user.UserName);
                 
                 authContext.Fail();
             }
@@ -127,11 +127,9 @@ namespace Security.Identity
             {
                 _logger.LogWarning(ex, "Authentication Failed: Error Occured");
                 httpContext.Response.StatusCode = 422;
-                httpContext.Response.WriteAsync(new HttpResponseMessage(HttpStatusCode.UnprocessableEntity).ToString());
+                await httpContext.Response.WriteAsync(new HttpResponseMessage(HttpStatusCode.UnprocessableEntity).ReasonPhrase);
                 authContext.Fail();
             }
-
-            return Task.CompletedTask;
         }
 
         private void PrepareUserInfoFromClaims(IUserInfo user, ClaimsPrincipal claims)

@@ -8,7 +8,9 @@ using System.Threading;
 using Base.Log;
 using Base.Log.Enums;
 using log4net.Appender;
+using log4net;
 using log4net.Config;
+using log4net.Repository.Hierarchy;
 using Xunit;
 using LogLevel = Base.Log.Enums.LogLevel;
 using MsLogLevel = Microsoft.Extensions.Logging.LogLevel;
@@ -66,6 +68,7 @@ namespace Tests.Logging
             LogFactory<FileCaller>.Log(LogLevel.Info, "to the file " + Guid.NewGuid());
 
             Assert.Contains($"INFO {typeof(FileCaller).FullName} - to the file", File.ReadAllText(file));
+            Assert.DoesNotContain(((Hierarchy)LogManager.GetRepository(typeof(LogFactory<>).Assembly)).Root.Appenders.Cast<IAppender>(), appender => appender.Name == "FileAppender");
         }
 
         [Fact]

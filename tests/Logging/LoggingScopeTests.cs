@@ -99,6 +99,7 @@ namespace Tests.Logging
             scope.ProperyBuilder("Lazy", () => "computed").DestructureObject().PushProperty();
             scope.ProperyBuilder("Rejected", 1).EnrichOnCondition(p => p.Value > 1).PushProperty();
             scope.ProperyBuilder("Missing", (string)null).IgnoreIfValueIsNull().PushProperty();
+            scope.ProperyBuilder("MissingNumber", (int?)null).IgnoreIfValueIsNull().PushProperty();
             scope.ProperyBuilder("KeyOff", 1).EnrichIfConfigKeysEnabled("Serilog:Missing").PushProperty();
 
             var properties = Write();
@@ -107,6 +108,7 @@ namespace Tests.Logging
             Assert.Equal("Formatted {Formatted}", scope.GetTemplateMessage("Formatted"));
             Assert.DoesNotContain("Rejected", properties.Keys);
             Assert.DoesNotContain("Missing", properties.Keys);
+            Assert.DoesNotContain("MissingNumber", properties.Keys);
             Assert.DoesNotContain("KeyOff", properties.Keys);
         }
 

@@ -102,12 +102,13 @@ namespace Tests.Security
             Assert.All(commands, e => Assert.Equal("corr-sql", (string)e["TraceId"]));
             var metric = entries.Single(e => ((string)e["@mt"]).StartsWith("Request Metric"))["Metric"];
             Assert.Equal(commands.Count, (int)metric["NumberOfDbCalls"]);
+            Assert.Contains(entries, e => ((string)e["@mt"]).StartsWith("Executed DbCommand") && (string)e["TraceId"] == "corr-sql");
         }
 
         [Fact]
         public async Task AppAuthentication_passes_without_a_permission()
         {
-            var response = await Send("/Orders/Delete", "AppAuthentication", SecurityDatabase.Token(3));
+            var response = await Send("/Orders/Delete", "appauthentication", SecurityDatabase.Token(3));
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         }
@@ -128,6 +129,7 @@ namespace Tests.Security
             };
 
             Assert.Equal(422, (int)response.StatusCode);
+            Assert.Equal("Unprocessable Entity", await response.Content.ReadAsStringAsync());
             Assert.False(response.Headers.Contains("SessionExpire"));
         }
 
@@ -165,6 +167,8 @@ namespace Tests.Security
             var client = app.GetTestClient();
             var options = new HttpRequestMessage(HttpMethod.Options, "/any");
             options.Headers.Add("Origin", "http://localhost:8080");
+            var foreign = new HttpRequestMessage(HttpMethod.Options, "/any");
+            foreign.Headers.Add("Origin", "http://foreign.example");
 
             var preflight = await client.SendAsync(options);
             var get = await client.GetAsync("/any");
@@ -175,6 +179,7 @@ namespace Tests.Security
             Assert.Equal("true", preflight.Headers.GetValues("Access-Control-Allow-Credentials").Single());
             Assert.Equal("next", await get.Content.ReadAsStringAsync());
             Assert.False(get.Headers.Contains("Access-Control-Allow-Origin"));
+            Assert.False((await client.SendAsync(foreign)).Headers.Contains("Access-Control-Allow-Origin"));
         }
     }
 }

@@ -80,6 +80,8 @@ namespace Tests.Support
         [Fact]
         public void ValidationUtil_accepts_valid_and_rejects_invalid_input()
         {
+            Assert.True("Hello, world!".ValidateEnglishText());
+            Assert.False("Hello مرحبا".ValidateEnglishText());
             Assert.True("مرحبا بك".ValidateArabicText());
             Assert.False("hello".ValidateArabicText());
             Assert.True("name@example.com".ValidateEmail());

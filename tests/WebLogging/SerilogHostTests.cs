@@ -95,6 +95,7 @@ namespace Tests.WebLogging
             context.Request.Path = "/orders";
             context.Request.Headers["Accept"] = "json";
             context.Request.Headers["Authentication"] = "secret";
+            context.Request.Headers["Authorization"] = "Bearer secret";
             context.Request.Query = new QueryCollection(new Dictionary<string, StringValues> { ["page"] = "2" });
             context.Request.Body = new MemoryStream(Encoding.UTF8.GetBytes("0123456789"));
 

@@ -56,14 +56,14 @@ namespace Tests.WebLogging
                 "Serilog:LoggingKeys:EnableUserNameLogging", "Serilog:LoggingKeys:EnableUserFullInfoLogging");
             await using var app = await StartHost(settings);
             var request = new HttpRequestMessage(HttpMethod.Get, "/Orders/List/42");
-            request.Headers.Add("x-correlation-id", "corr-1");
-            request.Headers.Add("x-service-call-path", "->Gateway");
+            request.Headers.Add("X-Correlation-ID", "corr-1");
+            request.Headers.Add("X-Service-Call-Path", "->Gateway");
             request.Headers.Add("x-trace-logs-counter", "5");
             request.Headers.Add("log-TraceOrder", "2");
             request.Headers.Add("client-name", "header-client");
             request.Headers.Add("Cookie", "client-name=cookie-client; log-Tenant=4");
             request.Headers.Add("log-Region", "eu");
-            request.Headers.Add("Authentication", SecurityDatabase.Token(2));
+            request.Headers.Add("authentication", SecurityDatabase.Token(2));
             request.Headers.Add("x-request-timestamp", DateTimeOffset.UtcNow.AddSeconds(-2).ToString("o"));
 
             var (response, body) = await Send(app, request);

@@ -151,8 +151,8 @@ namespace Base.Log.Serilog
         /// <returns></returns>
         public LoggingScopePropertyBuilder<T> IgnoreIfValueIsNull()
         {
-            // Value types are never null, so no condition is added for them.
-            if (!typeof(T).IsValueType)
+            // Only non-nullable value types are never null, so no condition is added for them.
+            if (default(T) is null)
             {
                 predicates.Add(pair => !EqualityComparer<T>.Default.Equals(pair.Value, default(T)));
             }

@@ -84,11 +84,10 @@ public class EndPointLoggingMiddleware
             var requestPath = path;
             foreach (var routeVal in nonActionAndControllerParams)
             {
-                // Swaps each parameter value in the path for its "{name}" placeholder, so
-                // "/api/orders/42" with id=42 logs as "/api/orders/{id}". Replace matches anywhere
-                // in the path, and a value that is not a string throws, which the catch below
-                // handles.
-                requestPath = requestPath.Replace(routeVal.Value as string, "{" + routeVal.Key + "}");
+                // Swaps each path segment equal to a parameter value for its "{name}" placeholder,
+                // so "/api/orders/42" with id=42 logs as "/api/orders/{id}". A value that is not a
+                // string matches no segment.
+                requestPath = string.Join("/", requestPath.Split('/').Select(segment => segment == routeVal.Value as string ? "{" + routeVal.Key + "}" : segment));
             }
 
             loggingPropertyProvider.AddOrUpdateProperty("HttpRequestPath", requestPath);

@@ -260,7 +260,7 @@ namespace Base.Log.Middlewares
             var hasClientName = context.Request.Cookies.TryGetValue(LoggingConstants.ClientNameHeaderName, out var clientNameValue);
             if (!hasClientName)
                 clientNameValue =
-                context.Request.Headers.FirstOrDefault(h => h.Key == LoggingConstants.ClientNameHeaderName).Value;
+                context.Request.Headers[LoggingConstants.ClientNameHeaderName];
 
             if (!string.IsNullOrEmpty(clientNameValue) && hasClientName)
             {
@@ -386,7 +386,7 @@ namespace Base.Log.Middlewares
             // The header lookup does not care about letter case, so a header in any case counts as
             // present.
             var hasCorrelationId =
-                context.Request.Headers.Any(x => x.Key == LoggingConstants.CorrelationIdHeaderName);
+                context.Request.Headers.ContainsKey(LoggingConstants.CorrelationIdHeaderName);
 
             Debug.WriteLine(context.Request.Headers[LoggingConstants.CorrelationIdHeaderName]);
             Debug.WriteLine($"===================== correlation exists: {hasCorrelationId}=========================");
@@ -401,7 +401,7 @@ namespace Base.Log.Middlewares
         private static string ExtractServiceCallPathFromHeaders(HttpContext context, string serviceName)
         {
             var serviceCallPath = string.Empty;
-            serviceCallPath = context.Request.Headers.FirstOrDefault(x => x.Key == LoggingConstants.ServiceCallPathHeaderName).Value.ToString() ?? string.Empty;
+            serviceCallPath = context.Request.Headers[LoggingConstants.ServiceCallPathHeaderName].ToString() ?? string.Empty;
 
             return serviceCallPath;
         }
@@ -422,7 +422,7 @@ namespace Base.Log.Middlewares
         private static string? ExtractServiceCallerHeader(HttpContext context, string serviceName)
         {
             var serviceCallPath = string.Empty;
-            serviceCallPath = context.Request.Headers.FirstOrDefault(x => x.Key == LoggingConstants.ServiceCallPathHeaderName).Value.ToString() ?? string.Empty;
+            serviceCallPath = context.Request.Headers[LoggingConstants.ServiceCallPathHeaderName].ToString() ?? string.Empty;
 
             var callerService = serviceCallPath?.Split("->", StringSplitOptions.RemoveEmptyEntries)?.LastOrDefault();
             return callerService ?? string.Empty;
@@ -490,13 +490,13 @@ namespace Base.Log.Middlewares
             string authenticationToken = string.Empty;
             // If both headers are present, whichever comes first in header order supplies the
             // token.
-            bool hasAuthKey = context.Request.Headers.Any(x => x.Key == "Authentication");
-            bool hasAppAuthKey = context.Request.Headers.Any(x => x.Key == "AppAuthentication");
+            bool hasAuthKey = context.Request.Headers.ContainsKey("Authentication");
+            bool hasAppAuthKey = context.Request.Headers.ContainsKey("AppAuthentication");
             if (context == null || (!hasAppAuthKey && !hasAuthKey))
                 return authenticationToken;
 
             authenticationToken =
-                context.Request.Headers.FirstOrDefault(x => x.Key == "Authentication" || x.Key == "AppAuthentication").Value;
+                context.Request.Headers.FirstOrDefault(x => x.Key.Equals("Authentication", StringComparison.OrdinalIgnoreCase) || x.Key.Equals("AppAuthentication", StringComparison.OrdinalIgnoreCase)).Value;
 
             return authenticationToken;
         }
@@ -504,8 +504,8 @@ namespace Base.Log.Middlewares
         private static bool IsAppAuthentication(HttpContext context)
         {
             string authenticationToken = string.Empty;
-            bool hasAuthKey = context.Request.Headers.Any(x => x.Key == "Authentication");
-            bool hasAppAuthKey = context.Request.Headers.Any(x => x.Key == "AppAuthentication");
+            bool hasAuthKey = context.Request.Headers.ContainsKey("Authentication");
+            bool hasAppAuthKey = context.Request.Headers.ContainsKey("AppAuthentication");
             if (context == null || (!hasAppAuthKey && !hasAuthKey))
                 return false;
 

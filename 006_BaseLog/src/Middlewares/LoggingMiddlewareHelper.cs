@@ -10,7 +10,7 @@ namespace Base.Log.Middlewares
 {
     public static class LoggingMiddlewareHelper {
 
-        public static readonly string[] toskip =  { "authentication", "appauthentication", "cookie", "headerauth" };
+        public static readonly string[] toskip =  { "authentication", "appauthentication", "authorization", "cookie", "headerauth" };
 
         public static string FormatRequestParams(IDictionary<string, object?> headers) {
 

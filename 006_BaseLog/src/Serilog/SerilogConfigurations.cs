@@ -71,9 +71,8 @@ public static class SerilogConfigurations
             {
                 // for sqllogging
                 loggerConfiguration.MinimumLevel.Override("Microsoft.EntityFrameworkCore", minimumLevel);
-                // Set last among the EF Core overrides so Database.Command stays at Fatal even
-                // though its parent namespace follows the global minimum.
-                loggerConfiguration.MinimumLevel.Override("Microsoft.EntityFrameworkCore.Database.Command", LogEventLevel.Fatal); // queries with parameters and execution time.
+                // Executed commands are logged at Information.
+                loggerConfiguration.MinimumLevel.Override("Microsoft.EntityFrameworkCore.Database.Command", LogEventLevel.Information); // queries with parameters and execution time.
                 loggerConfiguration.MinimumLevel.Override("Microsoft.EntityFrameworkCore.Database.Transaction", LogEventLevel.Verbose); // when beginning, committing, or rolling back a transaction.
                 // also EFCore Warning logs are catched with this too
 

@@ -1,5 +1,7 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -24,7 +26,9 @@ namespace Security.Identity.GlobalRequestHandler
         {
             try
             {
-                if (context.Request.Headers.ContainsKey("Origin"))
+                // Only an origin listed in the setting Security:AllowedOrigins is echoed back.
+                var allowedOrigins = context.RequestServices.GetService<IConfiguration>()?.GetSection("Security:AllowedOrigins").Get<string[]>() ?? Array.Empty<string>();
+                if (context.Request.Headers.ContainsKey("Origin") && allowedOrigins.Contains(context.Request.Headers["Origin"].First()))
                     context.Response.Headers.Add("Access-Control-Allow-Origin", context.Request.Headers["Origin"].First());
 
                 context.Response.Headers.Add("Access-Control-Allow-Headers",
