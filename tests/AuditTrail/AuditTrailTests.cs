@@ -82,20 +82,25 @@ namespace Tests.AuditTrail
             edited.Status = "paid";
             context.Orders.Remove(context.Orders.Attach(new AuditedOrder { Id = 6, Status = "old", Quantity = 2 }));
             context.Lines.Add(new AuditedLine { Product = "pen" });
+            context.Lines.Attach(new AuditedLine { Id = 3, Product = "ink" }).Product = "pencil";
+            context.Orders.Add(new AuditedOrder { Id = 9, Status = "new", Quantity = 3 });
             var transaction = Guid.NewGuid();
 
             var model = Factory().PrepareAuditTrailEntities(42, "tester", 7, context, transaction);
 
             Assert.Equal((transaction, 42L, "tester", 7L), (model.TransactionId, model.UserId, model.UserName, model.EntityId));
-            var modified = model.ModifiedDeletedEntities.Single(e => e.TransactionTypeId == (int)EntityState.Modified);
+            var modified = model.ModifiedDeletedEntities.Single(e => e.TransactionTypeId == (int)EntityState.Modified && e.TableName == "Orders");
             Assert.Equal(("sales", "Orders", "Status", "new", "paid", "5"),
                 (modified.SchemaName, modified.TableName, modified.ColumnName, modified.ColumnOrginValue, modified.ColumnNewValue, modified.RecordID));
             var deleted = model.ModifiedDeletedEntities.Single(e => e.TransactionTypeId == (int)EntityState.Deleted);
             Assert.Equal(("sales", "Orders", "6"), (deleted.SchemaName, deleted.TableName, deleted.RecordID));
             Assert.Equal(new Dictionary<string, string> { ["Id"] = "6", ["Status"] = "old", ["Quantity"] = "2" },
                 JsonConvert.DeserializeObject<Dictionary<string, string>>(deleted.ColumnOrginValue));
-            var added = model.AddedEntities.Single();
-            Assert.Equal(((int?)(int)EntityState.Added, "sales", "Lines"), (added.TransactionTypeId, added.SchemaName, added.TableName));
+            var line = model.ModifiedDeletedEntities.Single(e => e.TableName == "Lines");
+            Assert.Equal(("sales", "Product", "ink", "pencil"), (line.SchemaName, line.ColumnName, line.ColumnOrginValue, line.ColumnNewValue));
+            var added = model.AddedEntities.Single(e => e.TableName == "Lines");
+            Assert.Equal(((int?)(int)EntityState.Added, "sales"), (added.TransactionTypeId, added.SchemaName));
+            Assert.Equal("sales", model.AddedEntities.Single(e => e.TableName == "Orders").SchemaName);
             Assert.Equal("pen", JsonConvert.DeserializeObject<Dictionary<string, string>>(added.ColumnNewValue)["Product"]);
         }
 
@@ -107,7 +112,7 @@ namespace Tests.AuditTrail
             context.Notes.Attach(new UnschemedNote { Id = 1, Text = "a" }).Text = "b";
 
             Assert.Null(Factory().PrepareAuditTrailEntities(42, "tester", 7, context, Guid.NewGuid()));
-            Assert.Contains(Logs.Entries, e => e.Exception is NullReferenceException && e.Category.EndsWith(nameof(AuditTrailManager)));
+            Assert.Contains(Logs.Entries, e => e.Exception is IndexOutOfRangeException && e.Category.EndsWith(nameof(AuditTrailManager)));
         }
 
         [Fact]

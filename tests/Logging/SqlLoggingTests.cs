@@ -58,8 +58,12 @@ namespace Tests.Logging
         }
 
         [Fact]
-        public void Nothing_is_logged_without_the_sql_logging_switch()
+        public void Nothing_is_logged_without_the_sql_logging_switch_and_a_host_without_an_http_context_accessor_starts()
         {
+            var bare = new ServiceCollection();
+            bare.AddDbLoggingInterceptors();
+            new ApplicationBuilder(bare.BuildServiceProvider()).RegisterDbLoggingInterceptors();
+
             var logs = new CapturingLoggerProvider();
             var services = TestHost.Start(TestHost.On("Serilog:EnableLogging"), logs, s => s.AddDbLoggingInterceptors());
 

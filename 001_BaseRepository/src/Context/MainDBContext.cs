@@ -238,17 +238,23 @@ public class MainDBContext : DbContext, IMainDBContext
             command.CommandType = CommandType.Text;
 
             _dbContext.Database.OpenConnection();
-
-            using (var result = command.ExecuteReader())
+            try
             {
-                var entities = new List<T>();
-
-                while (result.Read())
+                using (var result = command.ExecuteReader())
                 {
-                    entities.Add(map.Invoke(result));
-                }
+                    var entities = new List<T>();
 
-                return entities;
+                    while (result.Read())
+                    {
+                        entities.Add(map.Invoke(result));
+                    }
+
+                    return entities;
+                }
+            }
+            finally
+            {
+                _dbContext.Database.CloseConnection();
             }
         }
     }

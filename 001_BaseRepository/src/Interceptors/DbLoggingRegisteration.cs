@@ -69,12 +69,12 @@ public static class DbLoggingRegisteration
     }
 
     /// <summary>
-    /// Resolving the singleton here builds it at startup, so a registration error shows up when the
-    /// app starts rather than on the first query.
+    /// Resolving the singleton here builds it at startup rather than on the first query; without
+    /// an HTTP context accessor, logger factory or configuration it is null, as above.
     /// </summary>
     public static IApplicationBuilder RegisterDbLoggingInterceptors(this IApplicationBuilder builder)
     {
-        var logger = builder.ApplicationServices.GetRequiredService<PoorSqlLogger>();
+        var logger = builder.ApplicationServices.GetService<PoorSqlLogger>();
         return builder;
     }
 }

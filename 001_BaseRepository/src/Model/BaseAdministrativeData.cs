@@ -76,7 +76,7 @@ namespace Base.Repository.Model;
                 //ConcurrencyCheck
                 var ModifiedTS = entity.Entity.GetType().GetProperty("ModifiedTS", BindingFlags.Public | BindingFlags.Instance);
                 // Compares the original and current tracked ModifiedTS, not a fresh database read;
-                // a null on either side throws ArgumentNullException from SequenceEqual.
+                // the arrays compare as spans, so a null counts as an empty value.
                 if (ModifiedTS != null)
                 {
                     var databaseValue = entity.OriginalValues.GetValue<byte[]>("ModifiedTS");
@@ -150,7 +150,7 @@ namespace Base.Repository.Model;
 
             var allPropsWithStringType = entity.Entity.GetType()
                                        .GetProperties()
-                                       .Where(p => p.PropertyType.Name == stringType);
+                                       .Where(p => p.PropertyType.Name == stringType && p.CanWrite);
             foreach (var prop in allPropsWithStringType)
             {
                 string val = (string)prop.GetValue(entity.Entity, null);

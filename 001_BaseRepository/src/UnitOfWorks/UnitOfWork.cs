@@ -112,17 +112,22 @@ namespace Base.Repository.UnitOfWorks
                 {
                     dbCommand.CommandText = sqlText;
                     dbCommand.CommandType = CommandType.Text;
-                    // Opens the shared EF connection; an exception before CloseConnection leaves
-                    // it open.
+                    // Opens the shared EF connection and closes it again, also on an exception.
                     Context._dbContext.Database.OpenConnection();
-                    using (DbDataReader dbDataReader = dbCommand.ExecuteReader())
+                    try
                     {
-                        while (dbDataReader.Read())
+                        using (DbDataReader dbDataReader = dbCommand.ExecuteReader())
                         {
-                            result = dbDataReader.GetString(0);
+                            while (dbDataReader.Read())
+                            {
+                                result = dbDataReader.GetString(0);
+                            }
                         }
                     }
-                    Context._dbContext.Database.CloseConnection();
+                    finally
+                    {
+                        Context._dbContext.Database.CloseConnection();
+                    }
                 }
                 return result;
             }
@@ -133,11 +138,17 @@ namespace Base.Repository.UnitOfWorks
         }
         public void ExuteNoneQuery(string sqlStatement)
         {
-            DbCommand dbCommand = Context._dbContext.Database.GetDbConnection().CreateCommand();
+            using DbCommand dbCommand = Context._dbContext.Database.GetDbConnection().CreateCommand();
             dbCommand.CommandText = sqlStatement;
             Context._dbContext.Database.OpenConnection();
-            var intRowsAffected = dbCommand.ExecuteNonQuery();
-            Context._dbContext.Database.CloseConnection();
+            try
+            {
+                var intRowsAffected = dbCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                Context._dbContext.Database.CloseConnection();
+            }
         }
         /// <summary>
         /// A null TimeOut keeps the provider's default command timeout rather than setting zero,
@@ -146,15 +157,21 @@ namespace Base.Repository.UnitOfWorks
         public void ExuteNoneQuerySettingTimeOut(string sqlStatement, int? TimeOut = default)
         {
 
-            DbCommand dbCommand = Context._dbContext.Database.GetDbConnection().CreateCommand();
+            using DbCommand dbCommand = Context._dbContext.Database.GetDbConnection().CreateCommand();
             dbCommand.CommandText = sqlStatement;
             if (TimeOut.HasValue)
             {
                 dbCommand.CommandTimeout = TimeOut.Value;
             }
             Context._dbContext.Database.OpenConnection();
-            var intRowsAffected = dbCommand.ExecuteNonQuery();
-            Context._dbContext.Database.CloseConnection();
+            try
+            {
+                var intRowsAffected = dbCommand.ExecuteNonQuery();
+            }
+            finally
+            {
+                Context._dbContext.Database.CloseConnection();
+            }
         }
         /// <summary>
         /// Runs on a separate SqlConnection built from the context's connection string, so it is
@@ -212,21 +229,26 @@ namespace Base.Repository.UnitOfWorks
                     dbCommand.Parameters.Add(item);
                 }
                 Context._dbContext.Database.OpenConnection();
-                using (DbDataReader dbDataReader = dbCommand.ExecuteReader())
+                try
                 {
-                    while (dbDataReader.Read())
+                    using (DbDataReader dbDataReader = dbCommand.ExecuteReader())
                     {
-                        result = (dbDataReader.GetInt32(0));
+                        while (dbDataReader.Read())
+                        {
+                            result = (dbDataReader.GetInt32(0));
+                        }
                     }
                 }
-                Context._dbContext.Database.CloseConnection();
+                finally
+                {
+                    Context._dbContext.Database.CloseConnection();
+                }
             }
 
             return result;
         }
         /// <summary>
-        /// Timeout is 10000 seconds. The connection is opened and never closed here, so it stays
-        /// open on the EF context after return.
+        /// Timeout is 10000 seconds. The connection is closed again after the rows are read.
         /// </summary>
         public List<T> ExecuteStoredProcedure<T>(string spName, List<(string paramName, object paramValue)> parameters, Func<DbDataReader, T> map)
         {
@@ -240,23 +262,29 @@ namespace Base.Repository.UnitOfWorks
                 {
                     var param1 = command.CreateParameter();
                     param1.ParameterName = paramName;
-                    // A null paramValue leaves Value null, which ADO.NET does not send as DBNull;
-                    // callers should pass DBNull.Value.
-                    param1.Value = paramValue;
+                    // A null paramValue is sent as DBNull.
+                    param1.Value = paramValue ?? DBNull.Value;
 
                     command.Parameters.Add(param1);
                 }
             }
             Context._dbContext.Database.OpenConnection();
-            using var reader = command.ExecuteReader();
-            var data = new List<T>();
-
-            while (reader.Read())
+            try
             {
-                data.Add(map(reader));
-            }
+                using var reader = command.ExecuteReader();
+                var data = new List<T>();
 
-            return data;
+                while (reader.Read())
+                {
+                    data.Add(map(reader));
+                }
+
+                return data;
+            }
+            finally
+            {
+                Context._dbContext.Database.CloseConnection();
+            }
         }
     }
 }

@@ -49,8 +49,8 @@ namespace AuditTrail.BL.Manager
                 {
                     if (item.State == EntityState.Modified)
                     {
-                        // Needs the entity class to carry a TableAttribute with a Schema set, or
-                        // this throws and the whole method returns null.
+                        // Needs the entity class to carry a TableAttribute with a schema, or this
+                        // throws and the whole method returns null.
                         var EntityFullName = GetEntityFullNameForModifiedEntity(item);
                         foreach (var prop in item.OriginalValues.PropertyNames)
                         {           // get the original value 
@@ -103,9 +103,9 @@ namespace AuditTrail.BL.Manager
                     }
                     else if (item.State == EntityState.Added)
                     {
-                        // Added entities read the schema and table from the dotted TableAttribute
-                        // name (for example "sch.Tbl" gives ["sch","Tbl"]). A name with no dot
-                        // leaves index 1 out of range.
+                        // Added entities read the schema and table from the TableAttribute's
+                        // Schema and Name, or from a dotted name (for example "sch.Tbl" gives
+                        // ["sch","Tbl"]). A name with no dot and no Schema leaves index 1 out of range.
                         var EntityFullName = GetEntityFullName(item);
                         var CurrentValues = new Dictionary<string, string>();
                         foreach (var prop in item.CurrentValues.PropertyNames)
@@ -244,23 +244,27 @@ namespace AuditTrail.BL.Manager
         }
 
         /// <summary>
-        /// Expects the TableAttribute name to be written as "schema.table".
+        /// Reads the TableAttribute name written as "schema.table", or Schema and Name when Schema
+        /// is set.
         /// </summary>
         private string[] GetEntityFullName(DbEntityEntry Entity)
         {
             var tableAttr = (TableAttribute)Entity.Entity.GetType().GetCustomAttribute(typeof(TableAttribute));
+            if (tableAttr.Schema != null)
+                return GetEntityFullNameForModifiedEntity(Entity);
             return tableAttr.Name.ToString().Split('.');
         }
 
         /// <summary>
-        /// Reads Schema and Name separately, so Schema must be set on the attribute or ToString
-        /// throws.
+        /// Reads Schema and Name separately; without Schema the name is read as "schema.table".
         /// </summary>
         private string[] GetEntityFullNameForModifiedEntity(DbEntityEntry Entity)
         {
             
             string[] PropertyArray = new string[2];
             var tableAttr = (TableAttribute)Entity.Entity.GetType().GetCustomAttribute(typeof(TableAttribute));
+            if (tableAttr.Schema == null)
+                return GetEntityFullName(Entity);
             string schemaName = tableAttr.Schema.ToString();
             string tableName = tableAttr.Name.ToString();
             PropertyArray[0] = schemaName;

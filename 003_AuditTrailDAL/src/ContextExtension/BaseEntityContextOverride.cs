@@ -20,7 +20,7 @@ namespace AuditTrail.DAL.ContextExtension
                 // connection string.
                 ObjectContext octx = ((IObjectContextAdapter)Context).ObjectContext;
                 string ConnectionString = octx.Connection.ConnectionString;
-                EntityConnection conn = new EntityConnection(ConnectionString);
+                using EntityConnection conn = new EntityConnection(ConnectionString);
                 MetadataWorkspace workspace = conn.GetMetadataWorkspace();
                 // Uses the first storage-space container only.
                 var container = workspace.GetItems<EntityContainer>(DataSpace.SSpace).First();

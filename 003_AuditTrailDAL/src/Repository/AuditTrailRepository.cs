@@ -18,7 +18,7 @@ namespace AuditTrail.DAL.Repository
         {
             try
             {
-                AuditDataEntities DBContext = new AuditDataEntities();
+                using AuditDataEntities DBContext = new AuditDataEntities();
                 // Each change is sent on its own with no shared transaction, so a failure midway
                 // leaves the earlier rows saved.
                 foreach (var item in AuditTrailData.AuditTrailEntities)

@@ -335,7 +335,7 @@ namespace Base.Repository.CodeFirstTableFunctions.Attributes
                         path = Path.Combine(path, propertyValue.ToString());
                 }
 
-                return new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
+                return new FileStream(path, FileMode.Create, FileAccess.Write);
             }
         }
 
