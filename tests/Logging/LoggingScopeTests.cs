@@ -118,7 +118,10 @@ namespace Tests.Logging
             TestHost.Start(TestHost.On("Serilog:EnableLogging"));
             LoggingScopeAsyncCloneModel model;
             using (var source = LoggingScope.BeginScope())
+            {
                 model = await source.ProperyAsyncBuilder("Fetched", async () => { await Task.Yield(); return 11; }).CloneResultAsync("Fetched {key}");
+                Assert.False((await source.ProperyAsyncBuilder("Missing", () => Task.FromResult((int?)null)).IgnoreIfValueIsNull().CloneResultAsync()).WillEnrich);
+            }
 
             Assert.True(model.WillEnrich);
             using var target = LoggingScope.BeginScope().PushFromAsyncModel(model);

@@ -156,9 +156,9 @@ namespace Base.Log.Serilog
         /// <returns></returns>
         public LoggingScopePropertyAsyncBuilder<T> IgnoreIfValueIsNull()
         {
-            // Value types are never null, so nothing is added for them. A zero int is still logged
-            // here, unlike with IgnoreIfValueIsNullOrDefault.
-            if (!typeof(T).IsValueType)
+            // Only non-nullable value types are never null, so nothing is added for them. A zero
+            // int is still logged here, unlike with IgnoreIfValueIsNullOrDefault.
+            if (default(T) is null)
             {
                 predicates.Add(pair => !EqualityComparer<T>.Default.Equals(pair.Value, default(T)));
             }
