@@ -62,10 +62,10 @@ public class MainDBContext : DbContext, IMainDBContext
     public IQueryable<T> Get<T>() where T : class
     {
         var dbSet = _dbContext.Set<T>();
-        // True when T has no EntityID property; such types are returned unfiltered.
-        var typeHasEntityId = typeof(T).GetProperty("EntityID") == null;
+        // Types without an EntityID property are returned unfiltered.
+        var typeHasNoEntityId = typeof(T).GetProperty("EntityID") == null;
 
-        if (typeHasEntityId)
+        if (typeHasNoEntityId)
             return dbSet.AsQueryable();
 
         var parameter = Expression.Parameter(typeof(T), typeof(T).Name);
@@ -87,9 +87,9 @@ public class MainDBContext : DbContext, IMainDBContext
     public IQueryable<T> GetWithoutShared<T>() where T : class
     {
         var dbSet = _dbContext.Set<T>();
-        var typeHasEntityId = typeof(T).GetProperty("EntityID") == null;
+        var typeHasNoEntityId = typeof(T).GetProperty("EntityID") == null;
 
-        if (typeHasEntityId)
+        if (typeHasNoEntityId)
             return dbSet.AsQueryable();
 
         var parameter = Expression.Parameter(typeof(T), typeof(T).Name);
@@ -153,12 +153,11 @@ public class MainDBContext : DbContext, IMainDBContext
             BaseEntityContextOverride.SetAdmistrativeData(_dbContext, _User);
             if (_iAuditTrailManagerFactory != null)
             {
-                Guid GUID = Guid.NewGuid();
-                var ch = new AuditTrailModel() { };
-                if (ch.ModifiedDeletedEntities.Count > 0)
-                  _iAuditTrailManagerFactory.SaveAuditTrailForModifiedEntities(ch);
-                if (ch.AddedEntities.Count > 0)
-                  _iAuditTrailManagerFactory.SaveAuditTrailForNewAddedEntities(ch);
+                var auditTrailModel = new AuditTrailModel();
+                if (auditTrailModel.ModifiedDeletedEntities.Count > 0)
+                  _iAuditTrailManagerFactory.SaveAuditTrailForModifiedEntities(auditTrailModel);
+                if (auditTrailModel.AddedEntities.Count > 0)
+                  _iAuditTrailManagerFactory.SaveAuditTrailForNewAddedEntities(auditTrailModel);
             }
             _dbContext.SaveChanges();
         }

@@ -31,8 +31,7 @@ public static class DbLoggingRegisteration
             var configuration = provider.GetService<IConfiguration>();
             if (loggerFactory == null || configuration == null) return null;
 
-            var interceptor = new PoorSqlLogger(loggerFactory, configuration, httpContextAccessor);
-            return interceptor;
+            return new PoorSqlLogger(loggerFactory, configuration, httpContextAccessor);
         });
     }
 
@@ -74,7 +73,7 @@ public static class DbLoggingRegisteration
     /// </summary>
     public static IApplicationBuilder RegisterDbLoggingInterceptors(this IApplicationBuilder builder)
     {
-        var logger = builder.ApplicationServices.GetService<PoorSqlLogger>();
+        builder.ApplicationServices.GetService<PoorSqlLogger>();
         return builder;
     }
 }
@@ -100,7 +99,7 @@ public class PoorSqlLogger : DbCommandInterceptor
         this.httpContextAccessor = httpContextAccessor;
         // Defaults to 1000 ms when the key is absent; Executed reads it again on each call so a
         // changed configuration value applies without restart.
-        this.poorSqlLoggerThresholdInMilliSec = configuration.GetValue("Serilog:PoorSqlLoggerThresholdInMilliSec", 1000);
+        this.poorSqlLoggerThresholdInMilliSec = configuration.GetValue(LoggingConstants.PoorSqlLoggerThresholdInMilliSec_ConfigKey, 1000);
         logger = loggerFactory.CreateLogger<PoorSqlLogger>();
     }
 
@@ -115,7 +114,7 @@ public class PoorSqlLogger : DbCommandInterceptor
     /// </summary>
     void Executed<T>(string method, DbCommand command, CommandEventData eventData, T result, Exception ex = null)
     {
-        poorSqlLoggerThresholdInMilliSec = configuration.GetValue("Serilog:PoorSqlLoggerThresholdInMilliSec", 1000);
+        poorSqlLoggerThresholdInMilliSec = configuration.GetValue(LoggingConstants.PoorSqlLoggerThresholdInMilliSec_ConfigKey, 1000);
         var extendedEventData = (CommandEndEventData)eventData;
         Debug.WriteLine("================ interceptor executed called ================ ");
         var stopWatchElapsed = extendedEventData.Duration;
@@ -201,7 +200,7 @@ public class PoorSqlLogger : DbCommandInterceptor
             if (ex != null)
             {
                 scope.PushProperty("SqlLogType", "Exception");
-                var logText0 = $"Failed Sql Command Executed :DbCommand {scope.GetTemplateMessage("elapsed")}\r\n" +
+                var logText = $"Failed Sql Command Executed :DbCommand {scope.GetTemplateMessage("elapsed")}\r\n" +
                                $"{scope.GetTemplateMessage("commandType")}\r\n" +
                                $"{scope.GetTemplateMessage("commandTimeout")}\r\n" +
                                $"{scope.GetTemplateMessage("parameters")}\r\n" +
@@ -209,31 +208,31 @@ public class PoorSqlLogger : DbCommandInterceptor
                                $"{scope.GetTemplateMessage("commandExceptionMessage")}\r\n" +
                                $"{scope.GetTemplateMessage("threshold")}";
 
-                logger.LogError(ex, logText0);
+                logger.LogError(ex, logText);
             }
             else if (isPoorSql)
             {
                 scope.PushProperty("SqlLogType", "PoorSql");
-                var logText0 = $"Poor Sql Command Executed :DbCommand {scope.GetTemplateMessage("elapsed")}\r\n" +
+                var logText = $"Poor Sql Command Executed :DbCommand {scope.GetTemplateMessage("elapsed")}\r\n" +
                                $"{scope.GetTemplateMessage("commandType")}\r\n" +
                                $"{scope.GetTemplateMessage("commandTimeout")}\r\n" +
                                $"{scope.GetTemplateMessage("parameters")}\r\n" +
                                $"{scope.GetTemplateMessage("commandText")}\r\n" +
                                $"{scope.GetTemplateMessage("threshold")}";
 
-                logger.LogWarning(logText0);
+                logger.LogWarning(logText);
             }
             else
             {
                 scope.PushProperty("SqlLogType", "Normal");
-                var logText1 = $"Sql Command Executed :DbCommand {scope.GetTemplateMessage("elapsed")}\r\n" +
+                var logText = $"Sql Command Executed :DbCommand {scope.GetTemplateMessage("elapsed")}\r\n" +
                                $"{scope.GetTemplateMessage("commandType")}\r\n" +
                                $"{scope.GetTemplateMessage("commandTimeout")}\r\n" +
                                $"{scope.GetTemplateMessage("parameters")}\r\n" +
                                $"{scope.GetTemplateMessage("commandText")}\r\n" +
                                $"{scope.GetTemplateMessage("threshold")}";
 
-                logger.LogInformation(logText1);
+                logger.LogInformation(logText);
             }
 
             AddMetricsInfo(sqlId, elapsed, ex != null, isPoorSql);
@@ -253,7 +252,7 @@ public class PoorSqlLogger : DbCommandInterceptor
             {
                 Debug.WriteLine("==========    Parameters ======================");
                 Debug.WriteLine(Newtonsoft.Json.JsonConvert.SerializeObject(item));
-                var commandParameterValue = $"{item.ParameterName} {item.DbType.ToString()} = {(parameterValueEnabled ? item.Value : "'?'")}";
+                var commandParameterValue = $"{item.ParameterName} {item.DbType} = {(parameterValueEnabled ? item.Value : "'?'")}";
                 Debug.WriteLine(commandParameterValue);
                 commandParameters.Add(commandParameterValue);
             }
@@ -273,7 +272,7 @@ public class PoorSqlLogger : DbCommandInterceptor
             if (!this.configuration.GetValue<bool>(LoggingConstants.EnableMetrics_ConfigKey))
                 return;
 
-            var databaseCall = LoggingMetricsCreator.CreateMetric<DatabaseLoggingMetric>("Database_Call");
+            var databaseCall = LoggingMetricsCreator.CreateMetric<DatabaseLoggingMetric>(LoggingMetricsConstants.DatabaseMetricName);
             databaseCall.DatabaseTime = databaseTime;
             databaseCall.HasException = hasException;
             // Mirrors the log classification: a failed command is never counted as poor in the

@@ -97,8 +97,7 @@ namespace Base.Repository.Model;
                 var IsDeletedPropertie = entity.Entity.GetType().GetProperty("IsDeleted", BindingFlags.Public | BindingFlags.Instance);
                 if (IsDeletedPropertie != null && IsDeletedPropertie.CanWrite)
                 {
-                    var IsDeleteModified = entity.Entity.GetType().GetProperty("IsDeleted");
-                    var currentTypeofIsDeleted = IsDeleteModified.PropertyType;
+                    var currentTypeofIsDeleted = IsDeletedPropertie.PropertyType;
                     bool? OriginalValueIsDeleted = false, CurrentValueIsDeleted = false;
                     // A non-nullable bool IsDeleted must be read as bool, or GetValue fails on the
                     // type mismatch.

@@ -26,9 +26,9 @@ namespace Base.Repository.UnitOfWorks
 
 
         /// <summary>
-        /// The bulk counterpart of SaveChanges on the same Context. The package list includes
-        /// Z.EntityFramework.Extensions, which supplies BulkSaveChanges for Entity Framework Core
-        /// contexts. Callers should choose one save path per batch of changes.
+        /// The bulk counterpart of SaveChanges on the same Context. Z.EntityFramework.Extensions
+        /// supplies BulkSaveChanges for Entity Framework Core contexts. Callers should choose one
+        /// save path per batch of changes.
         /// </summary>
         void BulkSaveChanges();
 

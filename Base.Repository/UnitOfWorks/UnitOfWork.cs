@@ -49,8 +49,8 @@ namespace Base.Repository.UnitOfWorks
                 }
                 else
                 {
-                    // Only reachable after _context is nulled, which no shown code does; Dispose
-                    // leaves it set.
+                    // Only reachable after _context is nulled, which nothing does; Dispose leaves
+                    // it set.
                     throw new ArgumentNullException();
                 }
             }
@@ -143,7 +143,7 @@ namespace Base.Repository.UnitOfWorks
             Context._dbContext.Database.OpenConnection();
             try
             {
-                var intRowsAffected = dbCommand.ExecuteNonQuery();
+                dbCommand.ExecuteNonQuery();
             }
             finally
             {
@@ -166,7 +166,7 @@ namespace Base.Repository.UnitOfWorks
             Context._dbContext.Database.OpenConnection();
             try
             {
-                var intRowsAffected = dbCommand.ExecuteNonQuery();
+                dbCommand.ExecuteNonQuery();
             }
             finally
             {
@@ -235,7 +235,7 @@ namespace Base.Repository.UnitOfWorks
                     {
                         while (dbDataReader.Read())
                         {
-                            result = (dbDataReader.GetInt32(0));
+                            result = dbDataReader.GetInt32(0);
                         }
                     }
                 }
@@ -260,12 +260,12 @@ namespace Base.Repository.UnitOfWorks
             {
                 foreach (var (paramName, paramValue) in parameters)
                 {
-                    var param1 = command.CreateParameter();
-                    param1.ParameterName = paramName;
+                    var parameter = command.CreateParameter();
+                    parameter.ParameterName = paramName;
                     // A null paramValue is sent as DBNull.
-                    param1.Value = paramValue ?? DBNull.Value;
+                    parameter.Value = paramValue ?? DBNull.Value;
 
-                    command.Parameters.Add(param1);
+                    command.Parameters.Add(parameter);
                 }
             }
             Context._dbContext.Database.OpenConnection();

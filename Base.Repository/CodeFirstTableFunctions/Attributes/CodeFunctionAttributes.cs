@@ -328,7 +328,7 @@ namespace Base.Repository.CodeFirstTableFunctions.Attributes
 
                 if (propertyInfo != null)
                 {
-                    object propertyValue = (propertyInfo as PropertyInfo).GetValue(t, null);
+                    object propertyValue = propertyInfo.GetValue(t, null);
                     // If the value is an absolute path, Path.Combine returns it as is and Location
                     // is ignored.
                     if (propertyValue != null)
@@ -365,7 +365,6 @@ namespace Base.Repository.CodeFirstTableFunctions.Attributes
             /// <returns></returns>
             internal Encoding GetEncoding()
             {
-                MethodInfo methodInfo = typeof(Encoding).GetMethod(Encoding);
                 // Reads a public static property of Encoding whose name matches, ignoring case:
                 // "utf8" gives Encoding.UTF8 and "Default" gives Encoding.Default. A name that
                 // matches no property throws.
