@@ -56,9 +56,9 @@ namespace Base.Log
         {
             // Matching is case-insensitive; one address only, so a list of recipients fails and
             // falls back to configuration.
-            string @RegexPattern = @"^(?!\.)(""([^""\r\\]|\\[""\r\\])*""|([-a-z0-9!#$%&'*+/=?^_`{|}~]|(?<!\.)\.)*)(?<!\.)@[a-z0-9][\w\.-]*[a-z0-9]\.[a-z][a-z\.]*[a-z]$";
-            System.Text.RegularExpressions.Regex oRe = new System.Text.RegularExpressions.Regex(@RegexPattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            return oRe.IsMatch(email);
+            string regexPattern = @"^(?!\.)(""([^""\r\\]|\\[""\r\\])*""|([-a-z0-9!#$%&'*+/=?^_`{|}~]|(?<!\.)\.)*)(?<!\.)@[a-z0-9][\w\.-]*[a-z0-9]\.[a-z][a-z\.]*[a-z]$";
+            System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(regexPattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            return regex.IsMatch(email);
         }
 
         private static string GetDirectoryName(string path)

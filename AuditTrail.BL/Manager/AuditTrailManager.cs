@@ -35,7 +35,7 @@ namespace AuditTrail.BL.Manager
             {
                 var AuditTrailModel = new AuditTrailModel();
                 AuditTrailModel.TransactionId = TransactionId;
-                AuditTrailModel.UserId = (long)UserId;
+                AuditTrailModel.UserId = UserId;
                 AuditTrailModel.UserName = UserName;
                 AuditTrailModel.EntityId = EntityId;
                 AuditTrailModel.DbContext = DbContext;
@@ -252,7 +252,7 @@ namespace AuditTrail.BL.Manager
             var tableAttr = (TableAttribute)Entity.Entity.GetType().GetCustomAttribute(typeof(TableAttribute));
             if (tableAttr.Schema != null)
                 return GetEntityFullNameForModifiedEntity(Entity);
-            return tableAttr.Name.ToString().Split('.');
+            return tableAttr.Name.Split('.');
         }
 
         /// <summary>
@@ -265,8 +265,8 @@ namespace AuditTrail.BL.Manager
             var tableAttr = (TableAttribute)Entity.Entity.GetType().GetCustomAttribute(typeof(TableAttribute));
             if (tableAttr.Schema == null)
                 return GetEntityFullName(Entity);
-            string schemaName = tableAttr.Schema.ToString();
-            string tableName = tableAttr.Name.ToString();
+            string schemaName = tableAttr.Schema;
+            string tableName = tableAttr.Name;
             PropertyArray[0] = schemaName;
             PropertyArray[1] = tableName;
             return PropertyArray;
