@@ -74,8 +74,8 @@ namespace Base.Log.Middlewares
 
                 var fromServiceOrder = EnsureFromServiceOrder(context);
 
-                var corrolationId = ExtractingCorrelationIdHeader(context);
-                loggingInfo.SetCorrelationId(corrolationId);
+                var correlationId = ExtractingCorrelationIdHeader(context);
+                loggingInfo.SetCorrelationId(correlationId);
 
                 // The caller is the last "->" segment of the incoming path, read before this
                 // service appends itself. For an incoming "->Gateway->Orders" the caller is
@@ -173,7 +173,7 @@ namespace Base.Log.Middlewares
 
                         // These scope keys fill the named placeholders in the message template
                         // below, which has no positional arguments.
-                        var enveinfo = new Dictionary<string, object>
+                        var requestEndInfo = new Dictionary<string, object>
                         {
                             {"RequestTotalTime", watch?.ElapsedMilliseconds },
                             {"ResponseStatusCode", httpContext.Response.StatusCode},
@@ -192,7 +192,7 @@ namespace Base.Log.Middlewares
 
 
 
-                        using (logger.BeginScope(enveinfo))
+                        using (logger.BeginScope(requestEndInfo))
                         {
                             Debug.WriteLine($"total request time: {watch.ElapsedMilliseconds}");
                             loggingInfo.AddSimpleLoggingMetric("RequestTotalTime", (int)(watch?.ElapsedMilliseconds ?? 0));
@@ -304,19 +304,19 @@ namespace Base.Log.Middlewares
             {
                 // This follows the cookie rules, but only the first value of a multi-value header
                 // is used.
-                var logCookies = context.Request.Headers.Where(c => !string.IsNullOrWhiteSpace(c.Key) && c.Key.StartsWith("log-")).ToList();
-                foreach (var logCookie in logCookies)
+                var logHeaders = context.Request.Headers.Where(c => !string.IsNullOrWhiteSpace(c.Key) && c.Key.StartsWith("log-")).ToList();
+                foreach (var logHeader in logHeaders)
                 {
-                    var logCookieName = logCookie.Key.Replace("log-", "");
-                    if (string.IsNullOrWhiteSpace(logCookieName) || logCookie.Value.Count == 0)
+                    var logHeaderName = logHeader.Key.Replace("log-", "");
+                    if (string.IsNullOrWhiteSpace(logHeaderName) || logHeader.Value.Count == 0)
                     {
                         continue;
                     }
 
-                    if (int.TryParse(logCookie.Value[0], out int intValue))
-                        loggingInfo.AddOrUpdateServicePropagationProperty(logCookieName, intValue);
+                    if (int.TryParse(logHeader.Value[0], out int intValue))
+                        loggingInfo.AddOrUpdateServicePropagationProperty(logHeaderName, intValue);
                     else
-                        loggingInfo.AddOrUpdateServicePropagationProperty(logCookieName, logCookie.Value[0]);
+                        loggingInfo.AddOrUpdateServicePropagationProperty(logHeaderName, logHeader.Value[0]);
                 }
             }
             catch (Exception)
@@ -327,19 +327,18 @@ namespace Base.Log.Middlewares
         private static void NetworkTimeBetweenUIAndBackend(HttpContext context, ILoggingPropagationInfo loggingInfo,
             ILogger<LoggingMiddleware> logger, IConfiguration config, bool isAppAuthentication)
         {
-            var networTimeStampfromUi = ExtractUISendTimestamp(context);
+            var networkTimeStampFromUi = ExtractUISendTimestamp(context);
 
 
-            if (!isAppAuthentication && networTimeStampfromUi != DateTimeOffset.MinValue)
+            if (!isAppAuthentication && networkTimeStampFromUi != DateTimeOffset.MinValue)
             {
                 // The threshold defaults to 1000 ms. The elapsed time depends on the clock skew
                 // between client and server, so it can be negative or inflated.
                 var uiNetworkTimeThreshold = config.GetValue<int>(LoggingConstants.UINetworkTimeThresholdInMilliSec_ConfigKey, 1000);
-                var uiNetworkTime = DateTimeOffset.UtcNow;
 
                 //from sent time to execution time
                 var uiNetworkMS =
-                    Math.Round(DateTimeOffset.UtcNow.Subtract(networTimeStampfromUi).TotalMilliseconds);
+                    Math.Round(DateTimeOffset.UtcNow.Subtract(networkTimeStampFromUi).TotalMilliseconds);
                 loggingInfo.AddSimpleLoggingMetric("UINetworkTime", uiNetworkMS);
 
                 // Example: a UI stamp 1500 ms old with a 1000 ms threshold logs a warning and sets
@@ -503,7 +502,6 @@ namespace Base.Log.Middlewares
 
         private static bool IsAppAuthentication(HttpContext context)
         {
-            string authenticationToken = string.Empty;
             bool hasAuthKey = context.Request.Headers.ContainsKey("Authentication");
             bool hasAppAuthKey = context.Request.Headers.ContainsKey("AppAuthentication");
             if (context == null || (!hasAppAuthKey && !hasAuthKey))

@@ -58,7 +58,7 @@ namespace Base.Log.Middlewares
                 bufferSize: 1024,//big enough
                 leaveOpen: true);//to leave the stream open
 
-            int maxBodyLength = configuration.GetValue<int>("Serilog:HttpBodyMaxLength", 1024);
+            int maxBodyLength = configuration.GetValue<int>(LoggingConstants.HttpBodyMaxLength_ConfigKey, 1024);
 
             context.Request.Body.Position = 0; // Ensure we are at position 0
 

@@ -77,7 +77,7 @@ public static class SerilogConfigurations
                 // also EFCore Warning logs are catched with this too
 
                 // skipping these namespaces because we already added
-                List<string> toSkipNamesapces = new List<string>
+                List<string> toSkipNamespaces = new List<string>
                 {
                     "Microsoft.EntityFrameworkCore", "Microsoft.EntityFrameworkCore.Database.Command", "Microsoft.EntityFrameworkCore.Database.Transaction"
                 };
@@ -86,8 +86,8 @@ public static class SerilogConfigurations
                 // config still get their own override.
                 var kvPairs = hostingContext.Configuration.GetSection(LoggingConstants.MinimumLevels_ConfigKey).AsEnumerable()
                     .Select(s => new { Key = s.Key.Replace(LoggingConstants.MinimumLevels_ConfigKey + ":", ""), s.Value })
-                    .Where(space => !toSkipNamesapces.Contains(space.Key))
-                    .ToList(); // oneb y one add them
+                    .Where(space => !toSkipNamespaces.Contains(space.Key))
+                    .ToList(); // one by one add them
                 foreach (var kvPair in kvPairs)
                 {
                     if (!Enum.TryParse(kvPair.Value, ignoreCase: true, out LogEventLevel logEventLevel))
