@@ -7,7 +7,7 @@ using Security.Model.Models.Auth;
 namespace Security.DAL
 {
     /// <summary>
-    /// Holds no members; nothing in the shown code refers to it.
+    /// Holds no members.
     /// </summary>
     public class DalPlaceholder
     {

@@ -34,27 +34,27 @@ namespace Security.Identity
         protected override async Task HandleRequirementAsync(AuthorizationHandlerContext authContext, DefaultPolicyRequirement requirement)
         {
             String authHeader = "";
-            Boolean isvalidToken = false;
+            Boolean isValidToken = false;
             Boolean hasAccess = false;
-            bool hasFrontAuthenticaion = false;
+            bool hasFrontAuthentication = false;
             bool hasServicesAuthentication = false;
             DefaultHttpContext httpContext = authContext.Resource as DefaultHttpContext;
-            ILogger<DefaultPolicyHandler> _logger = (ILogger<DefaultPolicyHandler>)httpContext.RequestServices.GetService(typeof(ILogger<DefaultPolicyHandler>));
+            ILogger<DefaultPolicyHandler> logger = (ILogger<DefaultPolicyHandler>)httpContext.RequestServices.GetService(typeof(ILogger<DefaultPolicyHandler>));
             try
             {
 
                 if (httpContext != null)
                 {
-                    hasFrontAuthenticaion = httpContext.Request.Headers.Any(x => x.Key == "Authentication" || x.Key == "authentication");
+                    hasFrontAuthentication = httpContext.Request.Headers.Any(x => x.Key == "Authentication" || x.Key == "authentication");
                     hasServicesAuthentication = httpContext.Request.Headers.ContainsKey("AppAuthentication");
-                    if (hasFrontAuthenticaion)
+                    if (hasFrontAuthentication)
                     {
                         authHeader = httpContext.Request.Headers.FirstOrDefault(x => x.Key == "Authentication" || x.Key == "authentication").Value;
-                         _logger.LogDebug("Authentication Started");
+                         logger.LogDebug("Authentication Started");
                     }
                     else if (hasServicesAuthentication)
                     {
-                        _logger.LogDebug("Service Call Authentication Started (App Authentication)");
+                        logger.LogDebug("Service Call Authentication Started (App Authentication)");
                         authHeader = httpContext.Request.Headers["AppAuthentication"];
                     }
                 }
@@ -67,7 +67,7 @@ namespace Security.Identity
                     {
                         IUserInfo user = (IUserInfo)httpContext.RequestServices.GetService(typeof(IUserInfo)) ?? new UserInfo();
                         PrepareUserInfoFromClaims(user, claims);
-                        isvalidToken = true;
+                        isValidToken = true;
                         if (hasServicesAuthentication)
                         {
                             hasAccess = true;
@@ -90,7 +90,6 @@ namespace Security.Identity
                                     else {
                                         var currentController = httpContext.Request.RouteValues["controller"]?.ToString();
                                         var currentAction = httpContext.Request.RouteValues["action"]?.ToString();
-                                        var currentHttpMethod = HttpAction.All.ToString();
                                         hasAccess = userPermission.CheckUserServerPermission(user.UserId, currentController, currentAction);
                                     }
                                 }
@@ -99,23 +98,23 @@ namespace Security.Identity
                     }
                 }
 
-                if (!isvalidToken || !hasAccess)
+                if (!isValidToken || !hasAccess)
                 {
-                    _logger.LogWarning("Authentication Failed");
-                    httpContext.Response.StatusCode = 422;
+                    logger.LogWarning("Authentication Failed");
+                    httpContext.Response.StatusCode = StatusCodes.Status422UnprocessableEntity;
                     await httpContext.Response.WriteAsync(new HttpResponseMessage(HttpStatusCode.UnprocessableEntity).ReasonPhrase);
                     authContext.Fail();
                 }
                 else
                 {
-                    _logger.LogWarning("Authentication Succeeded");
+                    logger.LogWarning("Authentication Succeeded");
                     authContext.Succeed(requirement);
                 }
             }
             catch (SecurityTokenExpiredException ex)
             {
-                _logger.LogWarning(ex, "Authentication Failed: Token Expired");
-                httpContext.Response.StatusCode = 422;
+                logger.LogWarning(ex, "Authentication Failed: Token Expired");
+                httpContext.Response.StatusCode = StatusCodes.Status422UnprocessableEntity;
                 httpContext.Response.Headers.Add("Access-Control-Expose-Headers", "SessionExpire");
                 httpContext.Response.Headers.Add("SessionExpire", "true");
                 IUserInfo user = TokenManager.ReadExpiredToken(authHeader);
@@ -125,8 +124,8 @@ namespace Security.Identity
             }
             catch (Exception ex)
             {
-                _logger.LogWarning(ex, "Authentication Failed: Error Occured");
-                httpContext.Response.StatusCode = 422;
+                logger.LogWarning(ex, "Authentication Failed: Error Occured");
+                httpContext.Response.StatusCode = StatusCodes.Status422UnprocessableEntity;
                 await httpContext.Response.WriteAsync(new HttpResponseMessage(HttpStatusCode.UnprocessableEntity).ReasonPhrase);
                 authContext.Fail();
             }

@@ -39,7 +39,7 @@ namespace Security.Identity.GlobalRequestHandler
 
                 if (context.Request.Method == "OPTIONS")
                 {
-                    context.Response.StatusCode = 204;
+                    context.Response.StatusCode = StatusCodes.Status204NoContent;
                     return Task.CompletedTask;
                 }
             }
